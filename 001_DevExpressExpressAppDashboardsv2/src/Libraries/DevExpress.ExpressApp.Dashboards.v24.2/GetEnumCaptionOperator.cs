@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using DevExpress.Data.Filtering;
+using DevExpress.ExpressApp.DC;
+using DevExpress.ExpressApp.Model;
+using DevExpress.ExpressApp.SystemModule;
+using DevExpress.ExpressApp.Utils;
+namespace DevExpress.ExpressApp.Dashboards {
+    public class GetEnumCaptionOperator : ICustomFunctionOperator {
+        private static readonly GetEnumCaptionOperator instance = new GetEnumCaptionOperator();
+        public const string OperatorName = "GetEnumCaption";
+        public static void Register() {
+            CustomFunctionOperatorHelper.Register(instance);
+        }
+        public static void RegisterEnums(ITypeInfo typeInfo) {
+            foreach(var member in typeInfo.Members) {
+                if (member.IsVisible) {
+                    Type memberType = EnumDescriptor.GetEnumType(member.MemberType);
+                    if (memberType != null) {
+                        instance.enumDescriptors[memberType] = new EnumDescriptor(memberType);
+                    }
+                }
+            }
+        }
+        readonly Dictionary<Type, EnumDescriptor> enumDescriptors = new Dictionary<Type, EnumDescriptor>();
+        #region ICustomFunctionOperator Members
+        public object Evaluate(params object[] operands) {
+            object operand = operands[0];
+            Type type = operand.GetType();
+            EnumDescriptor enumDescriptor;
+            if (!enumDescriptors.TryGetValue(type, out enumDescriptor)) {
+                enumDescriptor = new EnumDescriptor(type);
+                enumDescriptors[type] = enumDescriptor;
+            }
+            return enumDescriptor.GetCaption(operand);
+        }
+        public string Name {
+            get { return OperatorName; }
+        }
+        public Type ResultType(params Type[] operands) {
+            return typeof(string);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Reflection;
+using DevExpress.ExpressApp.Xpo;
+using DevExpress.ExpressApp;
+using DevExpress.Xpo;
+using QuareRix.UpdateScripts.Module.BusinessObjects;
+using DevExpress.Persistent.Base;
+using DevExpress.Data.Filtering;
+using QuareRix.UpdateScripts.Interfaces;
+
+namespace QuareRix.UpdateScripts.Utils
+{
+    public class UpdateScriptManager
+    {
+        private List<IUpdateScriptProvider> providers = new List<IUpdateScriptProvider>();
+        public bool UpdateWhenDebugging { get; set; } = true;
+        public event EventHandler<DatabaseExistsEventArgs> CheckIfDatabaseExists;
+
+        public static UpdateScriptManager GetInstance(ModuleList modules)
+        {
+            return (modules?.FirstOrDefault(x => x is Xpo.QuareRixUpdateScriptsModuleXpo) as Xpo.QuareRixUpdateScriptsModuleXpo)?.UpdateScriptManager;
+        }
+
+        public void Initialize(XafApplication application)
+        {
+            providers.Clear();
+            providers.AddRange(application.Modules.Where(x => x.GetType().GetInterface(typeof(IUpdateScriptProvider).FullName) != null).OfType<IUpdateScriptProvider>());
+        }
+
+        public void UpdateDatabaseBeforeUpdateSchema(IObjectSpace space, Version currentDBVersion)
+        {
+            if (!UpdateWhenDebugging && System.Diagnostics.Debugger.IsAttached)
+                return;
+            if (space.CanInstantiate(typeof(UpdateScriptResult)) == false)
+                return;
+            if (DatabaseExists(space, currentDBVersion))
+            {
+                DateTime lastupdate = GetLastUpdate(space);
+                //execute
+                foreach (IUpdateScript script in providers.SelectMany(x => x.GetPreUpdateScripts().Where(x => x.CreatedDate > lastupdate)).ToList().OrderBy(x => x.CreatedDate))
+                {
+                    var id = space.FindObject<UpdateScriptResult>(new BinaryOperator("UpdateID", script.UpdateID));
+                    if (id == null)
+                    {
+                        id = space.CreateObject<UpdateScriptResult>();
+                        id.UpdateID = script.UpdateID;
+                        id.UpdateDescription = script.Description;
+                        id.CreatedDate = script.CreatedDate;
+                        id.RunOn = DateTime.Now;
+                        try
+                        {
+                            id.Result = script.Run(space, currentDBVersion);
+                        }
+                        catch (Exception ex)
+                        {
+                            id.Result = GetFullExceptionText(ex);
+                        }
+                        space.CommitChanges();
+                    }
+                }
+            }
+        }
+        public void UpdateDatabaseAfterUpdateSchema(IObjectSpace space, Version currentDBVersion)
+        {
+            if (!UpdateWhenDebugging && System.Diagnostics.Debugger.IsAttached)
+                return;
+            if (space.CanInstantiate(typeof(UpdateScriptResult)) == false)
+                return;
+            DateTime lastupdate = GetLastUpdate(space);
+            foreach (IUpdateScript script in providers.SelectMany(x => x.GetPostUpdateScripts().Where(x => x.CreatedDate > lastupdate)).ToList().OrderBy(x => x.CreatedDate))
+            {
+                var id = space.FindObject<UpdateScriptResult>(new BinaryOperator("UpdateID", script.UpdateID));
+                if (id == null)
+                {
+                    id = space.CreateObject<UpdateScriptResult>();
+                    id.UpdateID = script.UpdateID;
+                    id.UpdateDescription = script.Description;
+                    id.CreatedDate = script.CreatedDate;
+                    id.RunOn = DateTime.Now;
+                    try
+                    {
+                        id.Result = script.Run(space, currentDBVersion);
+                    }
+                    catch (Exception ex)
+                    {
+                        id.Result = GetFullExceptionText(ex);
+                    }
+                    space.CommitChanges();
+                }
+            }
+        }
+        protected bool DatabaseExists(IObjectSpace space, Version currentDBVersion)
+        {
+
+            var args = new DatabaseExistsEventArgs() { DatabaseExists = space.IsConnected };
+            if (CheckIfDatabaseExists != null)
+            {
+                CheckIfDatabaseExists.Invoke(this, args);
+            }
+            return args.DatabaseExists;
+        }
+
+        protected string GetFullExceptionText(Exception ex)
+        {
+            var sb = new StringBuilder();
+            var t = "";
+            Exception ex2 = ex;
+            while (ex2 != null)
+            {
+                sb.AppendLine(t + ex2.Message);
+                sb.AppendLine(t + ex2.StackTrace);
+                ex2 = ex2.InnerException;
+                t += "\t";
+            }
+            return sb.ToString();
+        }
+        protected DateTime GetLastUpdate(IObjectSpace space)
+        {
+            try
+            {
+                return space.GetObjectsQuery<UpdateScriptResult>().Max(x => x.CreatedDate);
+            }
+            catch (Exception ex)
+            {
+                DevExpress.Persistent.Base.Tracing.Tracer.LogError(ex);
+                return DateTime.MinValue;
+            }
+
+        }
+        public List<IUpdateScript> FindUpdateScriptsInAssembly(Assembly assembly,IUpdateScriptType scriptType)
+        {
+            return assembly.GetTypes().Where(x => x.GetInterface(typeof(IUpdateScript).FullName) != null).Select(x => (IUpdateScript)Activator.CreateInstance(x)).Where(x => x.ScriptType == scriptType || x.ScriptType == IUpdateScriptType.Undefined || scriptType == IUpdateScriptType.Undefined).ToList();
+        }
+    }
+    public class DatabaseExistsEventArgs : EventArgs
+    {
+        public bool DatabaseExists { get; set; }
+    }
+}

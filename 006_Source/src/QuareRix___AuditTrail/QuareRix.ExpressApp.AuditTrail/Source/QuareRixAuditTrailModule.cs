@@ -1,0 +1,58 @@
+using DevExpress.ExpressApp;
+using DevExpress.ExpressApp.Model;
+using DevExpress.ExpressApp.SystemModule;
+using QuareRix.AuditTrail.Interfaces;
+using QuareRix.AuditTrail.NonPersistent;
+using QuareRix.Module;
+using QuareRix.Module.Interfaces.Model;
+using System;
+using System.Linq;
+
+namespace QuareRix.AuditTrail
+{
+    public sealed class QuareRixAuditTrailModule : DevExpress.ExpressApp.ModuleBase
+    {
+        public Type AuditTrailStorageType { get; set; }
+
+        public QuareRixAuditTrailModule()
+        {
+            RequiredModuleTypes.Add(typeof(SystemModule));
+            RequiredModuleTypes.Add(typeof(QuareRixModule));
+        }
+
+        public override void ExtendModelInterfaces(ModelInterfaceExtenders extenders)
+        {
+            base.ExtendModelInterfaces(extenders);
+            extenders.Add<IModelOptions, IModelAuditTrailOptions>();
+        }
+
+        public static QuareRixAuditTrailModule FindModule(ModuleList modules)
+        {
+            return (QuareRixAuditTrailModule)modules.FirstOrDefault(x => x.GetType() == typeof(QuareRixAuditTrailModule));
+        }
+
+        public  IAuditTrailStorage GetAuditTrailStorage(IObjectSpace? objectspace)
+        {
+            if (AuditTrailStorageType == null || AuditTrailStorageType.GetInterface(typeof(IAuditTrailStorage).FullName) == null)
+            {
+                throw new UserFriendlyException("The AuditTrailStorageType has not been set correctly in the QuareRixAuditTrailModule. You must add the EF or XPO specific module to your application for this functionality to work.");
+            }
+
+            if (objectspace == null)
+            {
+                objectspace = this.Application.CreateObjectSpace<AuditDataRecord>();
+            }
+
+            var cObjectSpace = objectspace as CompositeObjectSpace;
+            if (cObjectSpace != null && cObjectSpace.AdditionalObjectSpaces.Count == 0)
+            {
+                cObjectSpace.PopulateAdditionalObjectSpaces(this.Application);
+            }
+
+            IAuditTrailStorage instanceOfStorage = (IAuditTrailStorage)Activator.CreateInstance(AuditTrailStorageType);
+            instanceOfStorage.Initialize(objectspace);
+
+            return instanceOfStorage;
+        }
+    }
+}
