@@ -175,6 +175,7 @@ public class ApplicationBuilder : IDesignTimeApplicationFactory {
                 options.AllowValidationDetailsAccess = false;
             })
             .AddViewVariants()
+            .AddQuareRixAuditTrailModuleXpo()
             .Add<ixvenia.Module.ixveniaModule>()
             .Add<ixveniaWinModule>();
         builder.ObjectSpaceProviders

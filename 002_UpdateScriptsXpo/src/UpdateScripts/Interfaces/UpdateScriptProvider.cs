@@ -21,7 +21,8 @@ namespace QuareRix.UpdateScripts.Interfaces
     public enum IUpdateScriptType
     {
         Undefined,
-        PreUpdateScript,
-        PostUpdateScript
+        PreUpdate,
+        PostUpdate,
+        PostLogin
     }
 }

@@ -28,6 +28,35 @@ namespace QuareRix.UpdateScripts.Utils
         {
             providers.Clear();
             providers.AddRange(application.Modules.Where(x => x.GetType().GetInterface(typeof(IUpdateScriptProvider).FullName) != null).OfType<IUpdateScriptProvider>());
+            application.LoggedOn -= Application_LoggedOn;
+            application.LoggedOn += Application_LoggedOn;
+        }
+
+        private void Application_LoggedOn(object sender, LogonEventArgs e)
+        {
+            using IObjectSpace space = ((XafApplication)sender).CreateObjectSpace(typeof(UpdateScriptResult));
+            if (space.CanInstantiate(typeof(UpdateScriptResult)) == false)
+                return;
+            DateTime lastupdate = GetLastUpdate(space);
+            foreach (IUpdateScript script in providers.SelectMany(x => FindUpdateScriptsInAssembly(x.GetType().Assembly, IUpdateScriptType.PostLogin).Where(x => x.CreatedDate > lastupdate)).ToList().OrderBy(x => x.CreatedDate))
+            {
+                if (space.FindObject<UpdateScriptResult>(new BinaryOperator("UpdateID", script.UpdateID)) != null)
+                    continue;
+                var id = space.CreateObject<UpdateScriptResult>();
+                id.UpdateID = script.UpdateID;
+                id.UpdateDescription = script.Description;
+                id.CreatedDate = script.CreatedDate;
+                id.RunOn = DateTime.Now;
+                try
+                {
+                    id.Result = script.Run(space, null);
+                }
+                catch (Exception ex)
+                {
+                    id.Result = GetFullExceptionText(ex);
+                }
+                space.CommitChanges();
+            }
         }
 
         public void UpdateDatabaseBeforeUpdateSchema(IObjectSpace space, Version currentDBVersion)

@@ -3,7 +3,6 @@ using DevExpress.ExpressApp.DC;
 using DevExpress.ExpressApp.Model;
 using DevExpress.Persistent.Base;
 using DevExpress.Xpo;
-using QuareRix.Global;
 using QuareRix.Module.Attributes;
 using ixvenia.Module.BusinessObjects.System;
 using ixvenia.Module.Code.Attributes;

@@ -4,12 +4,9 @@ using DevExpress.Persistent.Base;
 using DevExpress.Persistent.BaseImpl;
 using DevExpress.Persistent.Validation;
 using DevExpress.Xpo;
-using Llamachant.DevEx.Extensions;
 using ixvenia.Module.Code.Common;
 using ixvenia.Module.Code.CRM;
 using ixvenia.Module.Code.Helpers;
-using ixvenia.Module.Code.HR;
-using ixvenia.Module.Code.User;
 using System;
 
 namespace ixvenia.Module.BusinessObjects.CRM

@@ -1,7 +1,6 @@
 using DevExpress.ExpressApp.DC;
 using DevExpress.Persistent.Base;
 using DevExpress.Xpo;
-using Llamachant.DevEx.Extensions;
 using ixvenia.Module.Code.Common;
 using ixvenia.Module.Code.CRM;
 using System.ComponentModel;

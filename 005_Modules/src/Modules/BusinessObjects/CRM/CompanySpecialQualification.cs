@@ -3,7 +3,6 @@ using DevExpress.Persistent.Base;
 using DevExpress.Persistent.Validation;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
-using Llamachant.DevEx.Extensions;
 using ixvenia.Module.Code.CRM;
 using System;
 using System.ComponentModel;

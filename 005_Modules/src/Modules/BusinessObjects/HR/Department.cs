@@ -2,7 +2,6 @@ using DevExpress.ExpressApp.DC;
 using DevExpress.Persistent.Base;
 using DevExpress.Xpo;
 using ixvenia.Module.Code.Common;
-using ixvenia.Module.Code.HR;
 using System.ComponentModel;
 
 namespace ixvenia.Module.BusinessObjects.CRM

@@ -1,16 +1,11 @@
 using DevExpress.ExpressApp.DC;
 using DevExpress.ExpressApp.Security;
-using DevExpress.ExpressApp.SecuritySystem;
 using DevExpress.Persistent.Base;
 using DevExpress.Persistent.BaseImpl.PermissionPolicy;
 using DevExpress.Persistent.Validation;
 using DevExpress.Xpo;
-using ixvenia.Module.BusinessObjects.Orders;
 using ixvenia.Module.BusinessObjects.System;
 using ixvenia.Module.Code.Common;
-using ixvenia.Module.Code.HR;
-using ixvenia.Module.Code.Module.Security;
-using ixvenia.Module.Code.User;
 using System;
 using System.ComponentModel;
 

@@ -2,7 +2,6 @@ using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Actions;
 using DevExpress.ExpressApp.Security;
-using Llamachant.ExpressApp.Module.BusinessObjects.TaskManagement;
 using ixvenia.Module.BusinessObjects.System;
 using System;
 using System.Threading;
@@ -34,7 +33,7 @@ public class AdminNotificationController : WindowController
     }
     private void InitializeTimer()
     {
-        _monitoringTimer = new System.Timers.Timer(TimeSpan.FromMinutes(TimerIntervalMinutes));
+        _monitoringTimer = new System.Timers.Timer(TimeSpan.FromMinutes(TimerIntervalMinutes).TotalMilliseconds);
         _monitoringTimer.Elapsed += OnTimerElapsed;
         _monitoringTimer.AutoReset = true;
         _monitoringTimer.Enabled = true;

@@ -3,7 +3,6 @@ using DevExpress.ExpressApp.Security;
 using DevExpress.Persistent.BaseImpl;
 using DevExpress.Persistent.BaseImpl.PermissionPolicy;
 using DevExpress.Xpo;
-using Llamachant.ExpressApp.Module.BusinessObjects.System.Interfaces.WebAccess;
 using QuareRix.UpdateScripts.Enums;
 using QuareRix.UpdateScripts.Interfaces;
 using Microsoft.Extensions.DependencyInjection;

@@ -1,0 +1,9 @@
+using System;
+
+namespace ixvenia.Module.Code.Attributes
+{
+    [AttributeUsage(AttributeTargets.Property)]
+    public class DocumentSignatureIgnorePropertyAttribute : Attribute
+    {
+    }
+}

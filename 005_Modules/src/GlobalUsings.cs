@@ -1,0 +1,13 @@
+global using System;
+global using System.Collections.Generic;
+global using System.ComponentModel;
+global using System.Linq;
+global using System.Threading;
+global using System.Threading.Tasks;
+global using DevExpress.ExpressApp;
+global using DevExpress.ExpressApp.DC;
+global using DevExpress.ExpressApp.Security;
+global using DevExpress.ExpressApp.Updating;
+global using DevExpress.Persistent.Base;
+global using DevExpress.Persistent.BaseImpl.PermissionPolicy;
+global using DevExpress.Xpo;

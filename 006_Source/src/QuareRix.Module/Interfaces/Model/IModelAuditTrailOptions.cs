@@ -1,0 +1,6 @@
+namespace QuareRix.Module.Interfaces.Model
+{
+    public interface IModelAuditTrailOptions
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace QuareRix.AuditTrail
+{
+    public enum Texts
+    {
+        AuditTrailUndeletedOldValue,
+        AuditTrailUndeletedNewValue
+    }
+}
