@@ -1,4 +1,5 @@
 // Stand-in for the XAF Windows Forms main window template: navigation, the current view, actions, status bar (plain replacement, see README).
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
@@ -76,7 +77,7 @@ namespace DevExpress.ExpressApp.Win {
             if (viewControl is ListViewControl list) application.Try(() => list.View.Refresh(true));
         }
 
-        internal void SetStatus(string message) => messageLabel.Text = message;
+        internal void SetStatus(string message) => messageLabel.Text = message?.Replace(Environment.NewLine, " ").Replace("\n", " ");
 
         void RenderBar() {
             foreach (var item in BarManager.Items.Where(i => !barLabels.ContainsKey(i))) {

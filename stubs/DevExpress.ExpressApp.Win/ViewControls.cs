@@ -322,6 +322,7 @@ namespace DevExpress.ExpressApp.Win {
             CommitPending();
             if (application.Try(() => view.ObjectSpace.CommitChanges())) {
                 application.MainForm?.SetStatus(view.Caption + " saved: " + ViewControls.DisplayText(view.CurrentObject));
+                if (FindForm() is ViewForm form) form.Text = view.Caption + " - " + ViewControls.DisplayText(view.CurrentObject);
                 if (typeof(IDashboardData).IsAssignableFrom(view.ObjectTypeInfo.Type)) ShowDashboard();
             }
             RefreshValues();

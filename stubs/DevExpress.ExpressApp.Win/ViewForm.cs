@@ -45,8 +45,9 @@ namespace DevExpress.ExpressApp.Win {
             if (viewControl == null) return;
             body.Controls.Add((Control)viewControl);
             if (window.GetController<DialogController>() != null && view is DetailView popup && !popup.GetItems<ListPropertyEditor>().Any())
-                Size = new Size(640, Math.Min(640, 150 + 34 * popup.Items.Count));
-            Text = view.Caption + (view is DetailView detail && detail.CurrentObject != null ? " - " + ViewControls.DisplayText(detail.CurrentObject) : "");
+                Size = new Size(720, Math.Min(640, 150 + 34 * popup.Items.Count));
+            string name = view is DetailView detail && detail.CurrentObject != null ? ViewControls.DisplayText(detail.CurrentObject) : "";
+            Text = view.Caption + (name == "" || name == view.CurrentObject.GetType().FullName ? "" : " - " + name);
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e) {

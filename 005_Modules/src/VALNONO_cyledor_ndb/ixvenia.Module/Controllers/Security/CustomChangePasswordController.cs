@@ -29,7 +29,7 @@ public class CustomChangePasswordController : ChangePasswordController
         // 2. Letztes Passwort-Änderungsdatum für den Audit-Schutz aktualisieren
         if (SecuritySystem.CurrentUser is Employee currentUser)
         {
-            currentUser.LastPasswordChangeDate = DateTime.Now;
+            ObjectSpace.GetObject(currentUser).LastPasswordChangeDate = DateTime.Now;
             ObjectSpace.CommitChanges();
         }
     }

@@ -41,6 +41,7 @@ namespace QuareRix.AuditTrail.Controllers
                             Type = DevExpress.ExpressApp.Utils.CaptionHelper.GetClassCaption(XafTypesInfo.Instance.FindTypeInfo(res.GetType()).Type.FullName!)
                         });
                     }
+                    View.ObjectSpace.Rollback();
                     IObjectSpace os = Application.CreateObjectSpace(typeof(RestoredObjectsParameters));
 
                     e.View = Application.CreateDetailView(os, parameters);
