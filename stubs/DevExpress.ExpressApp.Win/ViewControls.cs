@@ -252,7 +252,8 @@ namespace DevExpress.ExpressApp.Win {
             }
             bool multiline = type == typeof(string) && member.FindAttribute<SizeAttribute>()?.Size == SizeAttribute.Unlimited;
             var box = new TextBox { Width = 420, Multiline = multiline, AcceptsReturn = multiline, Height = multiline ? 90 : 23, ScrollBars = multiline ? ScrollBars.Vertical : ScrollBars.None,
-                UseSystemPasswordChar = member.FindAttribute<PasswordPropertyTextAttribute>()?.Password == true };
+                UseSystemPasswordChar = member.FindAttribute<PasswordPropertyTextAttribute>()?.Password == true
+                    || member.FindAttribute<Model.ModelDefaultAttribute>() is { PropertyName: "PasswordMode", PropertyValue: "true" } };
             Action commit = () => {
                 pending.Remove(box);
                 object value;

@@ -11,9 +11,9 @@ namespace DevExpress.ExpressApp.Security
     [DomainComponent]
     public class ChangePasswordParameters
     {
-        public string OldPassword { get; set; }
-        public string NewPassword { get; set; }
-        public string ConfirmPassword { get; set; }
+        [PasswordPropertyText(true)] public string OldPassword { get; set; }
+        [PasswordPropertyText(true)] public string NewPassword { get; set; }
+        [PasswordPropertyText(true)] public string ConfirmPassword { get; set; }
     }
 
     [DomainComponent]
