@@ -26,6 +26,7 @@ namespace DevExpress.Xpo.DB
         static InMemoryDataStore defaultStore;
         readonly object sync = new object();
         readonly Dictionary<string, Dictionary<string, Record>> tables = new Dictionary<string, Dictionary<string, Record>>();
+        readonly Dictionary<Type, RecordList> byType = new Dictionary<Type, RecordList>();
         long version, lastId;
 
         public static InMemoryDataStore Default
@@ -37,10 +38,13 @@ namespace DevExpress.Xpo.DB
         public long Version { get { lock (sync) return version; } }
         public event EventHandler<DataStoreCommittedEventArgs> Committed;
 
-        internal List<Record> Snapshot(Type type)
+        internal RecordList Snapshot(Type type)
         {
             lock (sync)
-                return tables.Where(t => IsOf(t.Key, type)).SelectMany(t => t.Value.Values).ToList();
+            {
+                if (!byType.TryGetValue(type, out var list)) byType[type] = list = new RecordList(tables.Where(t => IsOf(t.Key, type)).SelectMany(t => t.Value.Values));
+                return list;
+            }
         }
 
         internal Record Find(Type type, string key)
@@ -70,6 +74,7 @@ namespace DevExpress.Xpo.DB
         void Put(Record r, long v)
         {
             r.Version = v;
+            byType.Clear();
             if (!tables.TryGetValue(r.TypeName, out var table)) tables[r.TypeName] = table = new Dictionary<string, Record>();
             table[r.Key] = r;
             if (long.TryParse(r.Key, NumberStyles.Integer, CultureInfo.InvariantCulture, out var id) && id > lastId) lastId = id;
@@ -98,6 +103,7 @@ namespace DevExpress.Xpo.DB
             lock (sync)
             {
                 if (replace) tables.Clear();
+                byType.Clear();
                 var v = ++version;
                 foreach (var r in records) Put(r, v);
             }
@@ -187,6 +193,25 @@ namespace DevExpress.Xpo.DB
         public Dictionary<string, object> Values { get; }
         public long Version { get; set; }
         public bool IsDeleted => Values.TryGetValue("GCRecord", out var v) && v != null;
+    }
+
+    // The stored records of a type and its descendants until the store changes, indexed per member on demand.
+    internal sealed class RecordList : List<Record>
+    {
+        readonly Dictionary<string, ILookup<string, int>> indexes = new Dictionary<string, ILookup<string, int>>();
+        public RecordList(IEnumerable<Record> records) : base(records) { }
+
+        // A stored value as text or reference key ("" for null too); null for other values or none (might be anything).
+        string Slot(int n, string member) => this[n].Values.TryGetValue(member, out var v) ? v is Ref r ? r.Key : v as string ?? (v == null ? "" : null) : null;
+        public bool Passes(int n, string member, HashSet<string> keys) => Slot(n, member) is not string s || keys.Contains(s);
+
+        public IEnumerable<IEnumerable<int>> Find(string member, HashSet<string> keys)
+        {
+            ILookup<string, int> index;
+            lock (indexes)
+                if (!indexes.TryGetValue(member, out index)) indexes[member] = index = Enumerable.Range(0, Count).ToLookup(n => Slot(n, member));
+            return keys.Append(null).Select(k => index[k]);
+        }
     }
 
     internal sealed class Ref

@@ -90,7 +90,7 @@ namespace DevExpress.Xpo
 
         public List<object> GetObjects(Type type, CriteriaOperator criteria = null, IEnumerable<SortProperty> sorting = null, bool selectDeleted = false)
         {
-            IEnumerable<object> items = View(type, selectDeleted);
+            IEnumerable<object> items = View(type, selectDeleted, Conditions(type, criteria));
             if (!ReferenceEquals(criteria, null)) items = items.Where(new ExpressionEvaluator(criteria).Fit);
             return SortProperty.Apply(items, sorting).ToList();
         }
@@ -264,17 +264,46 @@ namespace DevExpress.Xpo
             ObjectDeleted?.Invoke(this, new ObjectManipulationEventArgs(this, o));
         }
 
-        internal List<PersistentBase> View(Type type, bool selectDeleted, Func<Record, bool> prefilter = null)
+        // Only stored records meeting all conditions (a member holds one of the keys) are read, found through the narrowest one –
+        // unless objects of the type changed in this session, as they count with their current values.
+        internal List<PersistentBase> View(Type type, bool selectDeleted, IEnumerable<(string Member, HashSet<string> Keys)> conditions = null)
         {
             var result = new List<PersistentBase>();
-            foreach (var record in DataStore.Snapshot(type))
+            var records = DataStore.Snapshot(type);
+            var all = dirty.Any(o => !o.IsNew && type.IsInstanceOfType(o)) ? null : conditions?.ToList();
+            var picked = all?.Count > 0 ? all.Select(c => records.Find(c.Member, c.Keys)).OrderBy(f => f.Sum(g => g.Count())).First().SelectMany(g => g)
+                .Distinct().Where(n => all.All(c => records.Passes(n, c.Member, c.Keys))).OrderBy(n => n).Select(n => records[n]) : null;
+            foreach (var record in picked ?? records)
             {
                 if (identityMap.TryGetValue(MapKey(TypeResolver.Resolve(record.TypeName), record.Key), out var o)) RefreshIfStale(o, record);
-                else if ((selectDeleted || !record.IsDeleted) && (prefilter == null || prefilter(record))) o = Materialize(record);
+                else if (selectDeleted || !record.IsDeleted) o = Materialize(record);
                 if (o != null && (selectDeleted || !o.IsDeleted)) result.Add(o);
             }
             result.AddRange(newObjects.Where(o => type.IsInstanceOfType(o) && !o.IsDeleted));
             return result;
+        }
+
+        // Conditions that the stored records of all objects fitting the criteria meet: from And, Equal and In of strings.
+        internal IEnumerable<(string, HashSet<string>)> Conditions(Type type, CriteriaOperator criteria)
+        {
+            if (criteria is GroupOperator g && g.OperatorType == GroupOperatorType.And) return g.Operands.SelectMany(o => Conditions(type, o));
+            var (property, values) = criteria is InOperator i ? (i.LeftOperand, i.Operands)
+                : criteria is BinaryOperator b && b.OperatorType == BinaryOperatorType.Equal ? (b.LeftOperand, new List<CriteriaOperator> { b.RightOperand }) : default;
+            var condition = property is OperandProperty p && values.All(v => v is OperandValue { Value: string })
+                ? Condition(type, p.PropertyName, new HashSet<string>(values.Select(v => (string)((OperandValue)v).Value))) : null;
+            return condition == null ? Enumerable.Empty<(string, HashSet<string>)>() : new[] { condition.Value };
+        }
+
+        // A persistent string member, or a reference followed through the store unless this session changed objects of its type.
+        (string, HashSet<string>)? Condition(Type type, string path, HashSet<string> values)
+        {
+            var dot = path.IndexOf('.');
+            var m = XPClassInfo.Get(type).FindMember(dot < 0 ? path : path.Substring(0, dot));
+            if (m?.Property.GetMethod?.IsPublic != true || m.Converter != null) return null;
+            if (dot < 0) return m.MemberType == typeof(string) ? (m.Name, values) : null;
+            if (!m.IsReference || newObjects.Concat(dirty).Any(m.MemberType.IsInstanceOfType) || !(Condition(m.MemberType, path.Substring(dot + 1), values) is var (member, keys))) return null;
+            var linked = DataStore.Snapshot(m.MemberType);
+            return (m.Name, new HashSet<string>(linked.Find(member, keys).SelectMany(g => g).Select(n => linked[n].Key)));
         }
 
         internal object ResolveRef(Ref r) => TypeResolver.Resolve(r.TypeName) is Type t ? GetObjectByKey(t, r.Key, true) : null;

@@ -78,18 +78,21 @@ namespace DevExpress.Xpo
             }
         }
 
-        List<object> Load()
+        List<object> Load(CriteriaOperator extra = null)
         {
             IEnumerable<object> seq;
+            var criteria = CriteriaOperator.And(Criteria, extra);
             if (member != null)
             {
                 var back = member.GetAssociatedMember();
                 var ownerKey = XPWeakReference.KeyToString(Session.GetKeyValue(owner));
-                seq = Session.View(ObjectType, false, r => r.Values.TryGetValue(back.Name, out var v) && v is Ref x && x.Key == ownerKey)
+                seq = Session.View(ObjectType, false, new[] { (back.Name, new HashSet<string> { ownerKey }) })
                     .Where(o => ReferenceEquals(back.GetValue(o), owner));
             }
-            else seq = source != null ? source.Cast<object>() : Session.View(ObjectType, false);
-            if (!ReferenceEquals(Criteria, null)) seq = seq.Where(new ExpressionEvaluator(Criteria).Fit);
+            else if (source is XPBaseCollection q && q.member == null && q.items == null && q.ObjectType == ObjectType && q.Session == Session)
+                (seq, criteria) = (q.Load(criteria), null); // an unread collection narrowed further: read as one, same result
+            else seq = source != null ? source.Cast<object>() : Session.View(ObjectType, false, Session.Conditions(ObjectType, criteria));
+            if (!ReferenceEquals(criteria, null)) seq = seq.Where(new ExpressionEvaluator(criteria).Fit);
             return SortProperty.Apply(seq, Sorting).ToList();
         }
 

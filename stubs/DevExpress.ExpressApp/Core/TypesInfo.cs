@@ -127,6 +127,7 @@ namespace DevExpress.ExpressApp.DC
         readonly TypesInfo owner;
         readonly List<Attribute> extraAttributes = new List<Attribute>();
         List<IMemberInfo> members;
+        IMemberInfo keyMember;
 
         internal XafTypeInfo(TypesInfo owner, Type type)
         {
@@ -158,7 +159,7 @@ namespace DevExpress.ExpressApp.DC
         }
 
         public IEnumerable<IMemberInfo> OwnMembers => Members.Where(m => ((XafMemberInfo)m).Property?.DeclaringType == Type);
-        public IMemberInfo KeyMember => Members.FirstOrDefault(m => m.IsKey);
+        public IMemberInfo KeyMember => keyMember ??= Members.FirstOrDefault(m => m.IsKey);
 
         public IMemberInfo DefaultMember
         {

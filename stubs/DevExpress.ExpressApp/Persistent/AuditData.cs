@@ -1,7 +1,6 @@
 // Stand-in for the persistent audit trail rows AuditDataItemPersistent and AuditedObjectWeakReference (plain replacement, see README).
 using System;
 using System.ComponentModel;
-using System.Linq;
 using DevExpress.Data.Filtering;
 using DevExpress.Persistent.Base;
 using DevExpress.Xpo;
@@ -55,7 +54,7 @@ namespace DevExpress.Persistent.BaseImpl
         public static AuditedObjectWeakReference Find(Session session, object target)
         {
             string type = target.GetType().FullName, key = KeyToString(session.GetKeyValue(target));
-            return session.Query<AuditedObjectWeakReference>().FirstOrDefault(w => w.TargetType == type && w.TargetKey == key);
+            return session.FindObject<AuditedObjectWeakReference>(CriteriaOperator.Parse("TargetType = ? And TargetKey = ?", type, key));
         }
 
         public static XPCollection<AuditDataItemPersistent> GetAuditTrail(Session session, object target)
