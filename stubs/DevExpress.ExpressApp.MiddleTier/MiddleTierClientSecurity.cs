@@ -33,7 +33,6 @@ namespace DevExpress.ExpressApp.Security.ClientServer
         public HttpClient HttpClient { get; private set; }
         public bool PasswordAuthenticationEnabled { get; set; }
         public AzureADOptions AzureAD { get; set; }
-        public bool IsAzureADAvailable => AzureAD != null && !string.IsNullOrWhiteSpace(System.Configuration.ConfigurationManager.AppSettings["azureAD_StandIn_ObjectId"]);
         public Type UserType { get; private set; } = DesignModeUserType;
         public object User => SecuritySystem.CurrentUser;
         public string UserName => SecuritySystem.CurrentUserName;

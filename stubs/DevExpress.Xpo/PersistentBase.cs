@@ -105,7 +105,6 @@ namespace DevExpress.Xpo
         public void Save() => session.Save(this);
         public void Delete() => session.Delete(this);
 
-        public object GetMemberValue(string propertyName) => (ClassInfo.FindMember(propertyName)?.Property ?? FindProperty(propertyName)).GetValue(this, null);
         public void SetMemberValue(string propertyName, object newValue) => (ClassInfo.FindMember(propertyName)?.Property ?? FindProperty(propertyName)).SetValue(this, newValue, null);
         System.Reflection.PropertyInfo FindProperty(string name) => GetType().GetProperties().First(p => p.Name == name);
 

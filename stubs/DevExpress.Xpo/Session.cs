@@ -111,12 +111,10 @@ namespace DevExpress.Xpo
         }
 
         public bool IsNewObject(object obj) => obj is PersistentBase p && p.IsNew;
-        public bool IsObjectToSave(object obj) => dirtySet.Contains(obj);
         public bool IsObjectToDelete(object obj) => dirtySet.Contains(obj) && ((PersistentBase)obj).IsDeleted;
         public ICollection GetObjectsToSave() => dirty.ToList();
         public ICollection GetObjectsToDelete() => dirty.Where(o => o.IsDeleted).ToList();
 
-        public void CommitTransaction() => CommitChanges();
 
         public void CommitChanges()
         {

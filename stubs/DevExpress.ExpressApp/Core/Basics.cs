@@ -20,7 +20,6 @@ namespace DevExpress.ExpressApp.Utils
         }
 
         public bool ResultValue => items.Values.All(v => v);
-        public IEnumerable<string> GetKeys() => items.Keys.ToList();
         public bool Contains(string key) => items.ContainsKey(key);
 
         public void SetItemValue(string key, bool value)

@@ -96,7 +96,6 @@ namespace DevExpress.ExpressApp.Utils
             ?? field?.GetCustomAttribute<DescriptionAttribute>()?.Description
             ?? CaptionHelper.ConvertCompoundName(name);
 
-        public string[] GetCaptions() => Enum.GetNames(EnumType).Select(n => CaptionOfField(EnumType.GetField(n), n)).ToArray();
         public Array Values => Enum.GetValues(EnumType);
     }
 }

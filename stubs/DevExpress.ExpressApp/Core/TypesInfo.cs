@@ -350,6 +350,5 @@ namespace DevExpress.ExpressApp
     {
         static ITypesInfo instance = new TypesInfo();
         public static ITypesInfo Instance => instance;
-        public static void HardReset() => instance = new TypesInfo();
     }
 }

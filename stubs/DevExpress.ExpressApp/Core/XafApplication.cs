@@ -31,7 +31,6 @@ namespace DevExpress.ExpressApp
         public ITypesInfo TypesInfo => XafTypesInfo.Instance;
         public IModelApplication Model { get; private set; }
         public List<IObjectSpaceProvider> ObjectSpaceProviders { get; } = new List<IObjectSpaceProvider>();
-        public IObjectSpaceProvider ObjectSpaceProvider => ObjectSpaceProviders.FirstOrDefault();
         public ISecurityStrategyBase Security { get; set; }
         public ShowViewStrategyBase ShowViewStrategy { get; set; }
         public IServiceCollection Services { get; } = new ServiceCollection();

@@ -53,7 +53,6 @@ namespace DevExpress.Persistent.Base
             LogFileName = location == FileLocation.None ? null : Path.Combine(folder, "eXpressAppFramework.log");
         }
 
-        public void LogText(string text) => Write("INFO  " + text);
         public void LogError(Exception exception) => Write("ERROR " + exception);
 
         static void Write(string line)

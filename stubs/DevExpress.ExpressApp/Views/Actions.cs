@@ -42,7 +42,6 @@ namespace DevExpress.ExpressApp.Actions
         public View View { get; set; }
         public DialogController DialogController { get; set; }
         public TemplateContext Context { get; set; } = TemplateContext.PopupWindow;
-        public bool IsSizeable { get; set; } = true;
     }
 
     public class PopupWindowShowActionExecuteEventArgs : SimpleActionExecuteEventArgs
@@ -55,7 +54,6 @@ namespace DevExpress.ExpressApp.Actions
         public Window PopupWindow { get; }
         public View PopupWindowView => PopupWindow?.View;
         public object PopupWindowViewCurrentObject => PopupWindowView?.CurrentObject;
-        public IList PopupWindowViewSelectedObjects => PopupWindowView?.SelectedObjects;
     }
 
     public abstract class ActionBase

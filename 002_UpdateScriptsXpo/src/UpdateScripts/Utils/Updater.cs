@@ -35,28 +35,7 @@ namespace QuareRix.UpdateScripts.Utils
         private void Application_LoggedOn(object sender, LogonEventArgs e)
         {
             using IObjectSpace space = ((XafApplication)sender).CreateObjectSpace(typeof(UpdateScriptResult));
-            if (space.CanInstantiate(typeof(UpdateScriptResult)) == false)
-                return;
-            DateTime lastupdate = GetLastUpdate(space);
-            foreach (IUpdateScript script in providers.SelectMany(x => FindUpdateScriptsInAssembly(x.GetType().Assembly, IUpdateScriptType.PostLogin).Where(x => x.CreatedDate > lastupdate)).ToList().OrderBy(x => x.CreatedDate))
-            {
-                if (space.FindObject<UpdateScriptResult>(new BinaryOperator("UpdateID", script.UpdateID)) != null)
-                    continue;
-                var id = space.CreateObject<UpdateScriptResult>();
-                id.UpdateID = script.UpdateID;
-                id.UpdateDescription = script.Description;
-                id.CreatedDate = script.CreatedDate;
-                id.RunOn = DateTime.Now;
-                try
-                {
-                    id.Result = script.Run(space, null);
-                }
-                catch (Exception ex)
-                {
-                    id.Result = GetFullExceptionText(ex);
-                }
-                space.CommitChanges();
-            }
+            UpdateDatabaseAfterUpdateSchema(space, null, IUpdateScriptType.PostLogin);
         }
 
         public void UpdateDatabaseBeforeUpdateSchema(IObjectSpace space, Version currentDBVersion)
@@ -92,14 +71,14 @@ namespace QuareRix.UpdateScripts.Utils
                 }
             }
         }
-        public void UpdateDatabaseAfterUpdateSchema(IObjectSpace space, Version currentDBVersion)
+        public void UpdateDatabaseAfterUpdateSchema(IObjectSpace space, Version currentDBVersion, IUpdateScriptType scriptType = IUpdateScriptType.PostUpdate)
         {
             if (!UpdateWhenDebugging && System.Diagnostics.Debugger.IsAttached)
                 return;
             if (space.CanInstantiate(typeof(UpdateScriptResult)) == false)
                 return;
             DateTime lastupdate = GetLastUpdate(space);
-            foreach (IUpdateScript script in providers.SelectMany(x => x.GetPostUpdateScripts().Where(x => x.CreatedDate > lastupdate)).ToList().OrderBy(x => x.CreatedDate))
+            foreach (IUpdateScript script in providers.SelectMany(x => (scriptType == IUpdateScriptType.PostLogin ? FindUpdateScriptsInAssembly(x.GetType().Assembly, scriptType) : x.GetPostUpdateScripts()).Where(x => x.CreatedDate > lastupdate)).ToList().OrderBy(x => x.CreatedDate))
             {
                 var id = space.FindObject<UpdateScriptResult>(new BinaryOperator("UpdateID", script.UpdateID));
                 if (id == null)
