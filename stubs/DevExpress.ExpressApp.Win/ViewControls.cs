@@ -99,6 +99,10 @@ namespace DevExpress.ExpressApp.Win {
             if (view.AllowNew && editable && !type.IsAbstract && view.ObjectSpace.CanInstantiate(type)) ViewControls.AddButton(buttons, "New", New);
             ViewControls.AddButton(buttons, "Open", Open);
             if (view.AllowDelete && editable) ViewControls.AddButton(buttons, "Delete", Delete);
+            if (editable && (view.CollectionSource as PropertyCollectionSource)?.MemberInfo.AssociatedMemberInfo?.IsList == true) {
+                ViewControls.AddButton(buttons, "Link", Link);
+                ViewControls.AddButton(buttons, "Unlink", Unlink);
+            }
             if (owner == null) ViewControls.AddButton(buttons, "Refresh", () => application.Try(() => view.Refresh(true)));
             Controls.Add(grid);
             Controls.Add(buttons);
@@ -157,6 +161,28 @@ namespace DevExpress.ExpressApp.Win {
             application.ShowViewStrategy.ShowView(parameters, new ShowViewSource(null, null));
             if (owner != null) owner.RefreshValues();
         }
+
+        // Many-to-many collections: Link adds chosen existing objects not linked yet, Unlink takes the selected ones out without deleting them.
+        void Link() => application.Try(() => {
+            var linked = view.CollectionSource.List.Cast<object>().ToList();
+            using (var form = new Form { Text = "Link - " + view.Caption, Size = new Size(480, 360), StartPosition = FormStartPosition.CenterParent }) {
+                var choices = ViewControls.Grid();
+                choices.Columns.Add("Name", view.Caption);
+                choices.Columns[0].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+                foreach (var obj in view.ObjectSpace.GetObjects(view.ObjectTypeInfo.Type).Cast<object>().Where(o => !linked.Contains(o) && !view.ObjectSpace.IsDeletedObject(o)))
+                    choices.Rows[choices.Rows.Add(ViewControls.DisplayText(obj))].Tag = obj;
+                form.Controls.Add(choices);
+                form.Controls.Add(ViewControls.ButtonRow(DockStyle.Bottom, ("Cancel", form.Close), ("OK", () => form.DialogResult = DialogResult.OK)));
+                if (form.ShowDialog(FindForm()) != DialogResult.OK) return;
+                foreach (DataGridViewRow row in choices.SelectedRows) view.CollectionSource.Add(row.Tag);
+            }
+            owner?.RefreshValues();
+        });
+
+        void Unlink() => application.Try(() => {
+            foreach (var obj in view.SelectedObjects.Cast<object>().ToList()) view.CollectionSource.Remove(obj);
+            owner?.RefreshValues();
+        });
 
         void Delete() {
             var objects = view.SelectedObjects.Cast<object>().ToList();

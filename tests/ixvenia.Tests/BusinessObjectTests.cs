@@ -15,6 +15,7 @@ using ixvenia.Module.BusinessObjects.CRM;
 using ixvenia.Module.BusinessObjects.PM;
 using ixvenia.Module.BusinessObjects.System;
 using ixvenia.Module.Code.Communication;
+using ixvenia.Module.Code.CRM;
 using ixvenia.Module.Code.ValueManagers;
 using Xunit;
 
@@ -136,7 +137,7 @@ public class BusinessObjectTests : IDisposable
 
         var os2 = Space();
         var saved = Reopen(onboarding, os2);
-        Assert.Equal(("Onboarding Sub GmbH", D(7, 31), "Netz AG, Bau AG"), (saved.DisplayName, saved.NextOnboarding, saved.BusinessUnitsList));
+        Assert.Equal(("Onboarding Sub GmbH", D(7, 31), "Netz AG, Bau AG", OnboardingGeneralStatus.Ongoing), (saved.DisplayName, saved.NextOnboarding, saved.BusinessUnitsList, saved.OverallStatus));
         os2.Delete(Reopen(checks[1], os2));
         Assert.Equal(colleague.Oid, Assert.Single(saved.InternalEmployees).Oid);
         Assert.Equal(colleague.Oid, Assert.Single(CRM_Settings.GetInstance(os2).InternalEmployees).Oid);

@@ -37,6 +37,7 @@ public class SecurityControllerTests
         ((PermissionPolicyRole)view.CurrentObject).Name = "Kunden"; // changed elsewhere than in the editor
         Assert.Contains("'Benutzer'", Assert.Throws<UserFriendlyException>(() => view.ObjectSpace.CommitChanges()).Message);
         Assert.Equal("Benutzer", NameOf(benutzer));
+        Assert.False(NameEditor(Show(t, t.Application.CreateObjectSpace(typeof(PermissionPolicyRole)).FirstOrDefault<PermissionPolicyRole>(r => r.Name == "Administrators").Oid)).AllowEdit);
 
         view = Show(t, own);
         Assert.True(NameEditor(view).AllowEdit);

@@ -36,6 +36,10 @@ public class ServerTests
                 Assert.NotEmpty(roles[1].NavigationPermissions);
                 Assert.Equal(new[] { "7f3c9a8e-4d62-4b1f-9e73-5a8c2d6f14b0", "a1b2c3d4-e5f6-47a8-b9c0-d1e2f3a4b5c8", "f2c3b4a5-d6e7-48b9-c0d1-e2f3a4b5c6d7", "f4b3d8c2-7a1b-4e6c-9d3f-5c8e2a1b9d9a" },
                     os.GetObjects<UpdateScriptResult>().Select(r => r.UpdateID).OrderBy(i => i)); // the after-logon seed waits for a logon
+                Assert.Equal("Success", os.FindObject<UpdateScriptResult>(DevExpress.Data.Filtering.CriteriaOperator.Parse("UpdateID = 'f4b3d8c2-7a1b-4e6c-9d3f-5c8e2a1b9d9a'")).Result);
+                var admins = os.GetObjects<Employee>().OrderBy(e => e.LastName).ToList();
+                Assert.Equal(new[] { "Berger", "Brandt", "Lorenz", "Seidel" }, admins.Select(e => e.LastName));
+                Assert.All(admins, e => Assert.Same(roles[0], Assert.Single(e.Roles))); // the one "Administrators" role
                 Assert.Equal(8, os.GetObjects<TradeArea>().Count);
                 Assert.Equal(4, os.GetObjects<SpecialQualification>().Count);
                 Assert.Equal("Muster Netztechnik GmbH", IXVENIA_Settings.GetInstance(os).Company.Name);

@@ -11,7 +11,7 @@ namespace ixvenia.Module.Controllers.Security;
 public class ProtectSystemRolesController : ObjectViewController<ObjectView, PermissionPolicyRole>
 {
     // Lista sistemskih rola koje se ne smiju preimenovati radi integriteta logike
-    private readonly string[] _protectedRoles = { "Mitarbeiter", "Benutzer", "Administrator" };
+    private readonly string[] _protectedRoles = { "Mitarbeiter", "Benutzer", "Administrators" };
 
     protected override void OnActivated()
     {

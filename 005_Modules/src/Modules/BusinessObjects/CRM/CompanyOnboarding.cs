@@ -163,7 +163,7 @@ namespace ixvenia.Module.BusinessObjects.CRM
             set => SetPropertyValue(nameof(OnboardingStatus), ref _OnboardingStatus, value);
         }
         [XafDisplayName("Gesamtstatus ")]
-        OnboardingGeneralStatus OverallStatus
+        public OnboardingGeneralStatus OverallStatus
         {
             get => _OverallStatus;
             set => SetPropertyValue(nameof(OverallStatus), ref _OverallStatus, value);

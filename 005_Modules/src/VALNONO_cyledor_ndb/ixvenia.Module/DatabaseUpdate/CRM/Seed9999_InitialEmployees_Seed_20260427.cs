@@ -40,6 +40,12 @@ public class Seed9999_InitialEmployees_Seed_20260427 : IUpdateScript
             #region helper objects
             userManager = space.ServiceProvider.GetRequiredService<UserManager>();
             adminRole = space.FirstOrDefault<PermissionPolicyRole>(r => r.Name == "Administrators");
+            if (adminRole is null)
+            {
+                adminRole = space.CreateObject<PermissionPolicyRole>();
+                adminRole.Name = "Administrators";
+                adminRole.IsAdministrative = true;
+            }
             #endregion
             #region Company
             Company? company = space.GetObjects<Company>().FirstOrDefault(c => c.Name.ToLower().Trim() == "VALNONO cyledor GmbH".ToLower().Trim());
