@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.SystemModule;
@@ -97,6 +98,39 @@ public class AuditTrailTests
         }
         os.CommitChanges();
         Assert.Equal(new[] { "ISO 9001", "SCC" }, Reload(app).Certificates.Select(c => c.CertificateName).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void RestoreKeepsToTheObjectsTypeAndPassesOverARemovedObjectThatIsGone()
+    {
+        using var app = new TestApp();
+        var module = app.Application.Modules.FindModule<QuareRixAuditTrailModule>()!;
+        var os = app.Application.CreateObjectSpace(typeof(Company));
+        var company = os.CreateObject<Company>();
+        company.Name = "Netz GmbH";
+        var project = os.CreateObject<Project>();
+        project.Name = "Umspannwerk";
+        company.Projects.Add(project);
+        os.CommitChanges();
+        company.Projects.Remove(project);
+        var trade = os.CreateObject<TradeArea>();
+        (trade.Oid, trade.Name) = (project.Oid, "Tiefbau"); // another type under the same key
+        os.CommitChanges();
+        var storage = module.GetAuditTrailStorage(app.Application.CreateObjectSpace());
+        Assert.Equal(company.Oid, ((Company)Assert.Single(storage.GetAuditTrailByOldObject(project, "RemovedFromCollection")).GetAuditedObject()).Oid);
+        Assert.Empty(storage.GetAuditTrailByOldObject(trade, "RemovedFromCollection"));
+
+        // The deleted company's employee is purged from the store before the company is restored.
+        SeedAndDelete(app);
+        var store = XDocument.Parse(app.Store.ToXml());
+        store.Root.Elements("r").Where(r => r.Elements("v").Any(v => (string)v == "mmuster")).Remove();
+        app.Store.LoadXml(store.ToString());
+        os = app.Application.CreateObjectSpace();
+        storage = module.GetAuditTrailStorage(os);
+        using (var restore = new AuditTrailRestoreHelper(storage))
+            restore.RestoreObject(storage.SearchAuditTrail(DateTime.MinValue, DateTime.MinValue, "Muster Bau", Deleted).Single());
+        os.CommitChanges();
+        Assert.Equal(("ISO 9001", 0), (Reload(app).Certificates.Single().CertificateName, Reload(app).Employees.Count));
     }
 
     [Fact]

@@ -68,6 +68,10 @@ public class AzureTests
         Assert.False(other.Enabled);
         Assert.False(other.DoExecute());
         Assert.DoesNotContain(check.GetObjects<ApplicationUserLoginInfo>(), l => l.User.Oid == ids[1]);
+
+        os.GetObjectByKey<Employee>(ids[0]).LastName = null; // the commit fails: its message is shown, not thrown from the handler
+        Assert.True(own.DoExecute());
+        Assert.Equal("Fehler beim Verbinden mit Azure AD: \"Nachname\" muss ausgefüllt sein.", t.Messages.Last());
     }
 
     [Fact]

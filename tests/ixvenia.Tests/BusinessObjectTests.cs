@@ -1,5 +1,8 @@
 using System;
+using System.Configuration;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.RegularExpressions;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Editors;
@@ -192,6 +195,12 @@ public class BusinessObjectTests : IDisposable
         Assert.True(GlobalValues.ActivatedMailService);
         var stored = Regex.Match(app.Store.ToXml(), "n=\"AppOnlyClientSecret\"[^>]*>([^<]+)<").Groups[1].Value;
         Assert.True(stored.Length > 0 && !stored.Contains("Geheimnis"));
+        using (var aes = Aes.Create()) // encrypted with the key from the settings
+        {
+            byte[] data = Convert.FromBase64String(stored);
+            (aes.Key, aes.IV) = (SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(ConfigurationManager.AppSettings["encryptedValues_Key"])), data.Take(16).ToArray());
+            Assert.Equal("Geheimnis", Encoding.UTF8.GetString(aes.CreateDecryptor().TransformFinalBlock(data, 16, data.Length - 16)));
+        }
         var os2 = Space();
         var crm = CRM_Settings.GetInstance(os2);
         Assert.Equal("pruefer", crm.CreatedBy.UserName);

@@ -86,6 +86,15 @@ public class DashboardTests
             Assert.Equal("Gesperrt", record["GetEnumCaption(ActivePasiveStatus)"]);
             Assert.NotNull(parameters.DataSourceStorageCreated);
         }
+        using (var os = t.Application.CreateObjectSpace(typeof(CompanyTradeArea)))
+        {
+            os.CreateObject<CompanyTradeArea>(); // without an onboarding: its status is null
+            os.CommitChanges();
+        }
+        const string status = "GetEnumCaption(CompanyOnboarding.ActivePasiveStatus)";
+        var trades = new DashboardObjectDataSource { Name = "Gewerke", DataSource = typeof(CompanyTradeArea) };
+        using (var view = new DashboardViewDataSourceFillService())
+            Assert.Null(Assert.Single(Assert.IsType<XafDataView>(view.GetData(trades, new ObjectDataSourceFillParameters { DataFields = new[] { status } })))[status]);
 
         var companies = new DashboardObjectDataSource { Name = "Firmen", DataSource = typeof(Company) };
         using (var top = new DashboardCollectionDataSourceFillService(1, false))

@@ -65,13 +65,16 @@ public class PasswordTests
         Guid id = NewEmployee(t);
         try
         {
-            Assert.False(Show(t, id).GetController<EmployeeObjectDetailViewController>().SendAccessDataAction.Active);
+            var window = Show(t, id);
+            Assert.False(window.GetController<EmployeeObjectDetailViewController>().SendAccessDataAction.Active);
             using (var os = t.Application.CreateObjectSpace(typeof(IXVENIA_Settings)))
             {
                 IXVENIA_Settings.GetInstance(os).ActivateMailFunction = true;
                 os.CommitChanges();
             }
-            Assert.True(Show(t, id).GetController<EmployeeObjectDetailViewController>().SendAccessDataAction.DoExecute());
+            var employees = t.Application.CreateObjectSpace(typeof(Employee));
+            window.SetView(t.Application.CreateDetailView(employees, employees.GetObjectByKey<Employee>(id))); // the same frame, activated again
+            Assert.True(window.GetController<EmployeeObjectDetailViewController>().SendAccessDataAction.DoExecute());
             Assert.Contains("Die Zugangsdaten wurden erfolgreich in die Warteschlange gestellt.", t.Messages);
             var mail = Assert.Single(t.Application.CreateObjectSpace(typeof(EmailQueueItem)).GetObjects<EmailQueueItem>());
             Assert.Equal(Mail, mail.ToRecipients);

@@ -63,6 +63,19 @@ public class ServerTests
     }
 
     [Fact]
+    public void FirstLogonSeedsTheEmployeesWithRolesAndNoPasswordFromTheSource()
+    {
+        using var t = new TestApp();
+        t.LogOn("jonas.brandt@partner-branch.example", "<DEFAULT_PASSWORD>");
+        using var os = t.Application.CreateObjectSpace(typeof(Employee));
+        Assert.Equal("Success", os.FindObject<UpdateScriptResult>(DevExpress.Data.Filtering.CriteriaOperator.Parse("UpdateID = '13fc358d-b667-4757-bfba-84b2e5e3301e'")).Result);
+        var seeded = os.GetObjects<Employee>().Where(e => e.Company?.Name == "Fabrikam GmbH").OrderBy(e => e.UserName).ToList();
+        Assert.Equal(560, seeded.Count);
+        Assert.All(seeded, e => Assert.Equal(new[] { "Benutzer", "Default" }, e.Roles.Select(r => r.Name).OrderBy(n => n)));
+        Assert.False(seeded[0].ComparePassword("<DEFAULT_PASSWORD>") || seeded[559].ComparePassword("<DEFAULT_PASSWORD>"));
+    }
+
+    [Fact]
     public void AFailingScriptIsRecordedWithItsExceptionAndNotRunAgain()
     {
         var store = new InMemoryDataStore();
@@ -90,13 +103,19 @@ public class ServerTests
         }
         app.Dispose();
 
-        // Later updates: recorded scripts and scripts older than the newest recorded one do not run; newer ones do.
+        // Later updates: recorded scripts do not run again; new ones do, also when older than a recorded one.
         Script.Scripts.Add(new Script("older", new DateTime(2026, 1, 15), false));
         Script.Scripts.Add(new Script("c", new DateTime(2026, 3, 1), false));
         app = Updated();
-        Assert.Equal(new[] { "a", "b", "c" }, Script.Runs);
+        Assert.Equal(new[] { "a", "b", "older", "c" }, Script.Runs);
         using (var os = app.CreateObjectSpace(typeof(UpdateScriptResult)))
-            Assert.Equal(new[] { "a", "b", "c" }, os.GetObjects<UpdateScriptResult>().Select(r => r.UpdateID).OrderBy(i => i));
+            Assert.Equal(new[] { "a", "b", "c", "older" }, os.GetObjects<UpdateScriptResult>().Select(r => r.UpdateID).OrderBy(i => i));
+
+        // A logon runs the login scripts of the provider's assembly, skipping its abstract script class and derived interface.
+        app.LogonHandler = (application, parameters) => parameters;
+        app.Logon("tester");
+        Assert.Equal(new[] { "a", "b", "older", "c", "login" }, Script.Runs);
+        app.Logoff();
         app.Dispose();
     }
 
@@ -106,18 +125,29 @@ public class ServerTests
         public IList<IUpdateScript> GetPostUpdateScripts() => Script.Scripts;
     }
 
-    sealed class Script : IUpdateScript
+    interface ITestScript : IUpdateScript { }
+
+    abstract class ScriptBase : ITestScript
+    {
+        public abstract string UpdateID { get; }
+        public string Description => "Testskript " + UpdateID;
+        public abstract DateTime CreatedDate { get; }
+        public abstract IUpdateScriptType ScriptType { get; }
+        public abstract string Run(IObjectSpace space, Version databaseVersion);
+    }
+
+    sealed class Script : ScriptBase
     {
         public static List<IUpdateScript> Scripts;
         public static readonly List<string> Runs = new List<string>();
         readonly bool fails;
         public Script(string id, DateTime created, bool fails) { UpdateID = id; CreatedDate = created; this.fails = fails; }
-        public string UpdateID { get; }
-        public string Description => "Testskript " + UpdateID;
-        public DateTime CreatedDate { get; }
-        public IUpdateScriptType ScriptType => IUpdateScriptType.PostUpdate;
+        public Script() : this("login", new DateTime(2026, 1, 10), false) { } // made by the logon's search of the assembly
+        public override string UpdateID { get; }
+        public override DateTime CreatedDate { get; }
+        public override IUpdateScriptType ScriptType => UpdateID == "login" ? IUpdateScriptType.PostLogin : IUpdateScriptType.PostUpdate;
 
-        public string Run(IObjectSpace space, Version databaseVersion)
+        public override string Run(IObjectSpace space, Version databaseVersion)
         {
             Runs.Add(UpdateID);
             if (fails) throw new InvalidOperationException($"Skript {UpdateID} fehlgeschlagen", new IOException("Datei fehlt"));

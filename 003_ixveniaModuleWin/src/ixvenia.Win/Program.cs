@@ -52,7 +52,8 @@ internal static class Program {
             string resourceName = "ixvenia.Win.Images.valnono_cyledor_background.jpg";
             using (var stream = assembly.GetManifestResourceStream(resourceName)) {
                 if (stream != null) {
-                    backImage = Image.FromStream(stream);
+                    using Image streamImage = Image.FromStream(stream);
+                    backImage = new Bitmap(streamImage);
                 }
             }
 
@@ -116,6 +117,7 @@ internal static class Program {
                 } catch (Exception ex) {
                     Console.WriteLine($"Überprüfung auf Aktualisierungen beim Start fehlgeschlagen: {ex.Message}");
                     lblStatus.Text = "Die Überprüfung auf Aktualisierungen beim Start ist fehlgeschlagen.";
+                    await System.Threading.Tasks.Task.Delay(3000);
                 } finally {
                     updateForm.Close();
                 }

@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp.DC;
 using DevExpress.ExpressApp.Model;
@@ -22,10 +22,13 @@ namespace DevExpress.ExpressApp.Dashboards {
                 }
             }
         }
-        readonly Dictionary<Type, EnumDescriptor> enumDescriptors = new Dictionary<Type, EnumDescriptor>();
+        readonly ConcurrentDictionary<Type, EnumDescriptor> enumDescriptors = new ConcurrentDictionary<Type, EnumDescriptor>();
         #region ICustomFunctionOperator Members
         public object Evaluate(params object[] operands) {
             object operand = operands[0];
+            if (operand == null) {
+                return null;
+            }
             Type type = operand.GetType();
             EnumDescriptor enumDescriptor;
             if (!enumDescriptors.TryGetValue(type, out enumDescriptor)) {

@@ -46,9 +46,8 @@ namespace QuareRix.UpdateScripts.Utils
                 return;
             if (DatabaseExists(space, currentDBVersion))
             {
-                DateTime lastupdate = GetLastUpdate(space);
                 //execute
-                foreach (IUpdateScript script in providers.SelectMany(x => x.GetPreUpdateScripts().Where(x => x.CreatedDate > lastupdate)).ToList().OrderBy(x => x.CreatedDate))
+                foreach (IUpdateScript script in providers.SelectMany(x => x.GetPreUpdateScripts()).ToList().OrderBy(x => x.CreatedDate))
                 {
                     var id = space.FindObject<UpdateScriptResult>(new BinaryOperator("UpdateID", script.UpdateID));
                     if (id == null)
@@ -77,8 +76,7 @@ namespace QuareRix.UpdateScripts.Utils
                 return;
             if (space.CanInstantiate(typeof(UpdateScriptResult)) == false)
                 return;
-            DateTime lastupdate = GetLastUpdate(space);
-            foreach (IUpdateScript script in providers.SelectMany(x => (scriptType == IUpdateScriptType.PostLogin ? FindUpdateScriptsInAssembly(x.GetType().Assembly, scriptType) : x.GetPostUpdateScripts()).Where(x => x.CreatedDate > lastupdate)).ToList().OrderBy(x => x.CreatedDate))
+            foreach (IUpdateScript script in providers.SelectMany(x => (scriptType == IUpdateScriptType.PostLogin ? FindUpdateScriptsInAssembly(x.GetType().Assembly, scriptType) : x.GetPostUpdateScripts())).ToList().OrderBy(x => x.CreatedDate))
             {
                 var id = space.FindObject<UpdateScriptResult>(new BinaryOperator("UpdateID", script.UpdateID));
                 if (id == null)
@@ -140,7 +138,7 @@ namespace QuareRix.UpdateScripts.Utils
         }
         public List<IUpdateScript> FindUpdateScriptsInAssembly(Assembly assembly,IUpdateScriptType scriptType)
         {
-            return assembly.GetTypes().Where(x => x.GetInterface(typeof(IUpdateScript).FullName) != null).Select(x => (IUpdateScript)Activator.CreateInstance(x)).Where(x => x.ScriptType == scriptType || x.ScriptType == IUpdateScriptType.Undefined || scriptType == IUpdateScriptType.Undefined).ToList();
+            return assembly.GetTypes().Where(x => x.IsClass && !x.IsAbstract && x.GetInterface(typeof(IUpdateScript).FullName) != null).Select(x => (IUpdateScript)Activator.CreateInstance(x)).Where(x => x.ScriptType == scriptType || x.ScriptType == IUpdateScriptType.Undefined || scriptType == IUpdateScriptType.Undefined).ToList();
         }
     }
     public class DatabaseExistsEventArgs : EventArgs

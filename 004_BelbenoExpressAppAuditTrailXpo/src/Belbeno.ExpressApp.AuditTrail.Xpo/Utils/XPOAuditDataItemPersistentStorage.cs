@@ -60,6 +60,7 @@ namespace QuareRix.AuditTrail.Utils
 			var criterias = new List<CriteriaOperator>
 			{
 				new BinaryOperator("OldObject.TargetKey", key),
+				new BinaryOperator("OldObject.TargetType", obj.GetType().FullName),
 			};
 			if (operationtypes.Length != 0)
 			{

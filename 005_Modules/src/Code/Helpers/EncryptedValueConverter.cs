@@ -1,6 +1,7 @@
 using DevExpress.Xpo.Metadata;
 using System;
 using System.ComponentModel;
+using System.Configuration;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -9,7 +10,9 @@ namespace ixvenia.Module.Code.Helpers
 {
     public class EncryptedValueConverter<T> : ValueConverter
     {
-        static readonly byte[] Key = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes("ixvenia.Module/EncryptedValueConverter/2026"));
+        // The key comes from the program's settings (appSettings "encryptedValues_Key"), the same on the server and the client.
+        static readonly byte[] Key = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(ConfigurationManager.AppSettings["encryptedValues_Key"]
+            ?? throw new ConfigurationErrorsException("Der Schlüssel für verschlüsselte Werte fehlt (appSettings: encryptedValues_Key).")));
 
         public override Type StorageType => typeof(string);
 

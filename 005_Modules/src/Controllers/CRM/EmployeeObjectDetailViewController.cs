@@ -26,13 +26,12 @@ namespace ixvenia.Module.Controllers.CRM
                 ToolTip = "Sendet die initialen Zugangsdaten an den ausgewählten Mitarbeiter",
                 TargetViewId = "Employee_DetailView"
             };
-
-            SendAccessDataAction.Execute += SendAccessDataAction_Execute;
         }
 
         protected override void OnActivated()
         {
             base.OnActivated();
+            SendAccessDataAction.Execute += SendAccessDataAction_Execute;
             SendAccessDataAction.Active["MailServiceActive"] = GlobalValues.ActivatedMailService;
         }
 

@@ -85,7 +85,7 @@ namespace ixvenia.Module.Controllers.CRM
             }
             catch (Exception ex)
             {
-                throw new UserFriendlyException("Fehler beim Verbinden mit Azure AD: " + ex.Message);
+                Application.ShowViewStrategy.ShowMessage("Fehler beim Verbinden mit Azure AD: " + ex.Message, InformationType.Error, 5000);
             }
         }
     }

@@ -69,6 +69,8 @@ public class WinStatusBarFullNameController : WindowController {
             showParams.CreateAllControllers = true;
 
             Application.ShowViewStrategy.ShowView(showParams, new ShowViewSource(Window, null));
+        } else {
+            os.Dispose();
         }
     }
 }

@@ -9,6 +9,7 @@ using Microsoft.Extensions.DependencyInjection;
 using ixvenia.Module.BusinessObjects;
 using ixvenia.Module.BusinessObjects.CRM;
 using ixvenia.Module.BusinessObjects.System;
+using ixvenia.Module.Code.Security;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,7 +24,6 @@ namespace ixvenia.Module.DatabaseUpdate.CRM
     public class Seed_CRM_9998_AllEmployees_Seed_20260924 : IUpdateScript
     {
         private PermissionPolicyRole userRole;
-        private readonly string defaultpwd = "<DEFAULT_PASSWORD>";
         private PermissionPolicyRole defaultRole;
         private UserManager userManager;
 
@@ -696,9 +696,9 @@ namespace ixvenia.Module.DatabaseUpdate.CRM
             var emailUser = space.FindObject<Employee>(DevExpress.Data.Filtering.CriteriaOperator.Parse("Email = ?", normalizedEmail));
 
             var existingUser = userManager.FindUserByName<Employee>(space, normalizedEmail);
-            if (existingUser == null)
+            if (existingUser == null && emailUser == null)
             {
-                userManager.CreateUser<Employee>(space, normalizedEmail, defaultpwd, user =>
+                userManager.CreateUser<Employee>(space, normalizedEmail, PasswordPolicyService.GenerateSecurePassword(), user =>
                 {
                     user.Company = company;
                     user.UserName = normalizedEmail;

@@ -41,9 +41,10 @@ public class AdminNotificationController : WindowController
     private void OnTimerElapsed(object? sender, ElapsedEventArgs e)
     {        // Da ein Timer in einem separaten Hintergrund-Thread läuft, müssen wir zum UI- 
              // bzw. Main-Thread synchronisieren, bevor wir Warnmeldungen anzeigen.
-        if (_uiSynchronizationContext != null)
+        SynchronizationContext? uiSynchronizationContext = _uiSynchronizationContext;
+        if (uiSynchronizationContext != null)
         {
-            _uiSynchronizationContext.Post(_ =>
+            uiSynchronizationContext.Post(_ =>
             {
                 // Stelle sicher, dass das Fenster noch aktiv ist
                 if (Active)

@@ -27,7 +27,8 @@ public class CustomChangePasswordController : ChangePasswordController
             throw new UserFriendlyException(errorMessage);
         }
         // 2. Letztes Passwort-Änderungsdatum für den Audit-Schutz aktualisieren
-        if (SecuritySystem.CurrentUser is Employee currentUser)
+        if (SecuritySystem.CurrentUser is Employee currentUser && ObjectSpace.GetObject(currentUser).ComparePassword(e.ChangePasswordParameters.OldPassword)
+            && e.ChangePasswordParameters.NewPassword == e.ChangePasswordParameters.ConfirmPassword)
         {
             ObjectSpace.GetObject(currentUser).LastPasswordChangeDate = DateTime.Now;
             ObjectSpace.CommitChanges();

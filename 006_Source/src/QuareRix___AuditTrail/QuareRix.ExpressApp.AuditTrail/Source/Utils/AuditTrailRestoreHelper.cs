@@ -57,7 +57,10 @@ namespace QuareRix.AuditTrail.Utils
                     IMemberInfo memberInfo = ownerType.FindMember(auditItem.PropertyName!);
 
                     IList? collection =  memberInfo.GetValue(newObject) as IList;
-                    collection!.Add(oldObject);
+                    if (oldObject != null)
+                    {
+                        collection!.Add(oldObject);
+                    }
 
                     RestoreAggregateObjects(oldObject);
                     RestoreAggregateObjects(newObject);
@@ -86,7 +89,7 @@ namespace QuareRix.AuditTrail.Utils
 
         private void RestoreAggregateObjects(object? obj)
         {
-            if (aggregateChecked.Contains(obj))
+            if (obj == null || aggregateChecked.Contains(obj))
             {
                 return;
             }
