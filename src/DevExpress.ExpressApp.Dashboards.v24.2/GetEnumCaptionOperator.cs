@@ -15,9 +15,9 @@ namespace DevExpress.ExpressApp.Dashboards {
         public static void RegisterEnums(ITypeInfo typeInfo) {
             foreach(var member in typeInfo.Members) {
                 if (member.IsVisible) {
-                    Type memberType = EnumDescriptor.GetEnumType(member.MemberType);
-                    if (memberType != null) {
-                        instance.enumDescriptors[memberType] = new EnumDescriptor(memberType);
+                    Type enumType = EnumDescriptor.GetEnumType(member.MemberType);
+                    if (enumType != null) {
+                        instance.enumDescriptors[enumType] = new EnumDescriptor(enumType);
                     }
                 }
             }

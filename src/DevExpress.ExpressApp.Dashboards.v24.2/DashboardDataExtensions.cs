@@ -7,24 +7,24 @@ using DevExpress.Utils;
 namespace DevExpress.ExpressApp.Dashboards {
     public static class DashboardDataExtensions {
         static string GetTitle(XDocument dashboardXml) {
-            using(Dashboard dashboard = new DevExpress.DashboardCommon.Dashboard()) {
+            using(Dashboard dashboard = new Dashboard()) {
                 dashboard.LoadFromXDocument(dashboardXml);
                 return dashboard.Title.Text;
             }
         }
         static XDocument ParseContent(string content) {
             if (!string.IsNullOrEmpty(content)) {
-                return SafeXml.CreateXDocument(content, (Action<XmlReaderSettings>)null);
+                return SafeXml.CreateXDocument(content, null);
             }
             return null;
         }
         static XDocument CreateEmptyDocument() {
-            using(Dashboard dashboard = new DevExpress.DashboardCommon.Dashboard()) {
+            using(Dashboard dashboard = new Dashboard()) {
                 return dashboard.SaveToXDocument();
             }
         }
-        public static DevExpress.DashboardCommon.Dashboard LoadDashboard(this IDashboardData dashboardData) {
-            Dashboard dashboard = new DevExpress.DashboardCommon.Dashboard();
+        public static Dashboard LoadDashboard(this IDashboardData dashboardData) {
+            Dashboard dashboard = new Dashboard();
             XDocument dashboardXDocument = ParseContent(dashboardData.Content);
             if (dashboardXDocument != null) {
                 dashboard.LoadFromXDocument(dashboardXDocument);
@@ -38,7 +38,7 @@ namespace DevExpress.ExpressApp.Dashboards {
             }
             return document;
         }
-        public static void SaveDashboard(this IDashboardData dashboardData, DevExpress.DashboardCommon.Dashboard dashboard) {
+        public static void SaveDashboard(this IDashboardData dashboardData, Dashboard dashboard) {
             dashboardData.SaveDocument(dashboard.SaveToXDocument(), dashboard.Title.Text);
         }
         public static void SaveDocument(this IDashboardData dashboardData, XDocument dashboardXml) {

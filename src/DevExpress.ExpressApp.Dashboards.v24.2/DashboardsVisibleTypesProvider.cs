@@ -27,7 +27,7 @@ namespace DevExpress.ExpressApp.Dashboards {
             IModelBOModel boModel = application.Model.BOModel;
             if (boModel != null) {
                 foreach (IModelClass modelClass in boModel) {
-                    if (modelClass is IModelClassDashboardsVisibility && ((IModelClassDashboardsVisibility)modelClass).IsVisibleInDashboards
+                    if (modelClass is IModelClassDashboardsVisibility dashboardsVisibility && dashboardsVisibility.IsVisibleInDashboards
                         && modelClass.TypeInfo != null && modelClass.TypeInfo.Type != null) {
                         result[modelClass.TypeInfo.Type] = modelClass.Caption;
                     }

@@ -2,16 +2,16 @@ using System;
 using System.Collections.Generic;
 using DevExpress.ExpressApp.Utils;
 namespace DevExpress.ExpressApp.Dashboards {
-    public abstract class DashboardObjectDataSourceFillServiceBase : DevExpress.DashboardCommon.IObjectDataSourceCustomFillService, System.IDisposable {
-        private System.Collections.Generic.List<IObjectSpace> createdObjectSpaces = new System.Collections.Generic.List<IObjectSpace>();
-        private System.Collections.Generic.Dictionary<System.Type, object> createdDataSources = new System.Collections.Generic.Dictionary<System.Type, object>();
+    public abstract class DashboardObjectDataSourceFillServiceBase : DevExpress.DashboardCommon.IObjectDataSourceCustomFillService, IDisposable {
+        private List<IObjectSpace> createdObjectSpaces = new List<IObjectSpace>();
+        private Dictionary<Type, object> createdDataSources = new Dictionary<Type, object>();
         private bool allowObjectSpaceDisposing;
         #region IObjectDataSourceCustomFillService Members
         protected abstract object CreateDataSource(IObjectSpace objectSpace, Type targetType, DevExpress.DashboardCommon.ObjectDataSourceFillParameters fillParameters);
         protected virtual void OnDataSourceStorageCreated(IObjectSpace objectSpace) { }
         public object GetData(DevExpress.DashboardCommon.DashboardObjectDataSource dataSource, DevExpress.DashboardCommon.ObjectDataSourceFillParameters fillParameters) {
-            SubscribeDataSourceWebDisposes(dataSource);
-            var targetType = ((DevExpress.DataAccess.ObjectBinding.ObjectDataSource)dataSource).DataSource as Type;
+            SubscribeDataSourceDisposed(dataSource);
+            var targetType = dataSource.DataSource as Type;
             DisposeDataSourceStorage(targetType);
             var objectSpace = GetObjectSpace(targetType);
             GetEnumCaptionOperator.RegisterEnums(objectSpace.TypesInfo.FindTypeInfo(targetType));
@@ -27,10 +27,7 @@ namespace DevExpress.ExpressApp.Dashboards {
         void DisposeDataSourceStorage(Type dataSource) {
             object result;
             createdDataSources.TryGetValue(dataSource, out result);
-            IDisposable resultIsDisposable = result as IDisposable;
-            if (resultIsDisposable != null) {
-                resultIsDisposable.Dispose();
-            }
+            (result as IDisposable)?.Dispose();
         }
         protected DevExpress.Data.Filtering.CriteriaOperator RemoveWrappers(DevExpress.Data.Filtering.CriteriaOperator criteria) {
             if (criteria == null) {
@@ -73,12 +70,9 @@ namespace DevExpress.ExpressApp.Dashboards {
             }
         }
         void ForceLoad(object result) {
-            System.Collections.IEnumerable resultAsEnumerable = result as System.Collections.IEnumerable;
-            if (resultAsEnumerable != null) {
-                resultAsEnumerable.GetEnumerator();
-            }
+            (result as System.Collections.IEnumerable)?.GetEnumerator();
         }
-        void SubscribeDataSourceWebDisposes(DevExpress.DashboardCommon.DashboardObjectDataSource dataSource) {
+        void SubscribeDataSourceDisposed(DevExpress.DashboardCommon.DashboardObjectDataSource dataSource) {
             dataSource.Disposed -= DataSource_Disposed;
             dataSource.Disposed += DataSource_Disposed;
         }
@@ -98,9 +92,9 @@ namespace DevExpress.ExpressApp.Dashboards {
             object result = null;
             if (objectSpace != null && targetType != null) {
                 List<DataViewExpression> properties = new List<DataViewExpression>();
-                DevExpress.ExpressApp.DC.ITypeInfo typesInfo = objectSpace.TypesInfo.FindTypeInfo(targetType);
+                DevExpress.ExpressApp.DC.ITypeInfo typeInfo = objectSpace.TypesInfo.FindTypeInfo(targetType);
                 foreach(string fieldName in fillParameters.DataFields) {
-                    properties.Add(new DataViewExpression(fieldName, CalcViewFieldName(fieldName, typesInfo)));
+                    properties.Add(new DataViewExpression(fieldName, CalcViewFieldName(fieldName, typeInfo)));
                 }
                 result = objectSpace.CreateDataView(targetType, properties, RemoveWrappers(fillParameters.FilterExpression), null);
             }
