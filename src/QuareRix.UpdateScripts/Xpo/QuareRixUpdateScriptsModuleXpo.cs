@@ -20,7 +20,7 @@ namespace QuareRix.UpdateScripts.Xpo
     public sealed class QuareRixUpdateScriptsModuleXpo : ModuleBase
     {
         public Utils.UpdateScriptManager UpdateScriptManager { get; } = new Utils.UpdateScriptManager();
-        public QuareRixUpdateScriptsModuleXpo() : base()
+        public QuareRixUpdateScriptsModuleXpo()
         {
             RequiredModuleTypes.Add(typeof(DevExpress.ExpressApp.SystemModule.SystemModule));
         }
@@ -57,27 +57,5 @@ namespace QuareRix.UpdateScripts.Xpo
             return (QuareRixUpdateScriptsModuleXpo)modules.FirstOrDefault(x => x.GetType() == typeof(QuareRixUpdateScriptsModuleXpo));
         }
 
-    }
-}
-namespace QuareRix.UpdateScripts.Xpo.DatabaseUpdate
-{
-    public class Updater : ModuleUpdater
-    {
-        Utils.UpdateScriptManager updateScriptManager;
-        public Updater(IObjectSpace objectSpace, Version currentDBVersion, Utils.UpdateScriptManager updatescriptmanager) :
-            base(objectSpace, currentDBVersion)
-        {
-            this.updateScriptManager = updatescriptmanager;
-        }
-        public override void UpdateDatabaseAfterUpdateSchema()
-        {
-            base.UpdateDatabaseAfterUpdateSchema();
-            updateScriptManager?.UpdateDatabaseAfterUpdateSchema(ObjectSpace, CurrentDBVersion);
-        }
-        public override void UpdateDatabaseBeforeUpdateSchema()
-        {
-            base.UpdateDatabaseBeforeUpdateSchema();
-            updateScriptManager?.UpdateDatabaseBeforeUpdateSchema(ObjectSpace, CurrentDBVersion);
-        }
     }
 }

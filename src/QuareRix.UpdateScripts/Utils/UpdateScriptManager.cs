@@ -49,21 +49,21 @@ namespace QuareRix.UpdateScripts.Utils
                 //execute
                 foreach (IUpdateScript script in providers.SelectMany(x => x.GetPreUpdateScripts()).ToList().OrderBy(x => x.CreatedDate))
                 {
-                    var id = space.FindObject<UpdateScriptResult>(new BinaryOperator("UpdateID", script.UpdateID));
-                    if (id == null)
+                    var scriptResult = space.FindObject<UpdateScriptResult>(new BinaryOperator("UpdateID", script.UpdateID));
+                    if (scriptResult == null)
                     {
-                        id = space.CreateObject<UpdateScriptResult>();
-                        id.UpdateID = script.UpdateID;
-                        id.UpdateDescription = script.Description;
-                        id.CreatedDate = script.CreatedDate;
-                        id.RunOn = DateTime.Now;
+                        scriptResult = space.CreateObject<UpdateScriptResult>();
+                        scriptResult.UpdateID = script.UpdateID;
+                        scriptResult.UpdateDescription = script.Description;
+                        scriptResult.CreatedDate = script.CreatedDate;
+                        scriptResult.RunOn = DateTime.Now;
                         try
                         {
-                            id.Result = script.Run(space, currentDBVersion);
+                            scriptResult.Result = script.Run(space, currentDBVersion);
                         }
                         catch (Exception ex)
                         {
-                            id.Result = GetFullExceptionText(ex);
+                            scriptResult.Result = GetFullExceptionText(ex);
                         }
                         space.CommitChanges();
                     }
@@ -78,21 +78,21 @@ namespace QuareRix.UpdateScripts.Utils
                 return;
             foreach (IUpdateScript script in providers.SelectMany(x => (scriptType == IUpdateScriptType.PostLogin ? FindUpdateScriptsInAssembly(x.GetType().Assembly, scriptType) : x.GetPostUpdateScripts())).ToList().OrderBy(x => x.CreatedDate))
             {
-                var id = space.FindObject<UpdateScriptResult>(new BinaryOperator("UpdateID", script.UpdateID));
-                if (id == null)
+                var scriptResult = space.FindObject<UpdateScriptResult>(new BinaryOperator("UpdateID", script.UpdateID));
+                if (scriptResult == null)
                 {
-                    id = space.CreateObject<UpdateScriptResult>();
-                    id.UpdateID = script.UpdateID;
-                    id.UpdateDescription = script.Description;
-                    id.CreatedDate = script.CreatedDate;
-                    id.RunOn = DateTime.Now;
+                    scriptResult = space.CreateObject<UpdateScriptResult>();
+                    scriptResult.UpdateID = script.UpdateID;
+                    scriptResult.UpdateDescription = script.Description;
+                    scriptResult.CreatedDate = script.CreatedDate;
+                    scriptResult.RunOn = DateTime.Now;
                     try
                     {
-                        id.Result = script.Run(space, currentDBVersion);
+                        scriptResult.Result = script.Run(space, currentDBVersion);
                     }
                     catch (Exception ex)
                     {
-                        id.Result = GetFullExceptionText(ex);
+                        scriptResult.Result = GetFullExceptionText(ex);
                     }
                     space.CommitChanges();
                 }
@@ -112,14 +112,14 @@ namespace QuareRix.UpdateScripts.Utils
         protected string GetFullExceptionText(Exception ex)
         {
             var sb = new StringBuilder();
-            var t = "";
-            Exception ex2 = ex;
-            while (ex2 != null)
+            var indent = "";
+            Exception currentException = ex;
+            while (currentException != null)
             {
-                sb.AppendLine(t + ex2.Message);
-                sb.AppendLine(t + ex2.StackTrace);
-                ex2 = ex2.InnerException;
-                t += "\t";
+                sb.AppendLine(indent + currentException.Message);
+                sb.AppendLine(indent + currentException.StackTrace);
+                currentException = currentException.InnerException;
+                indent += "\t";
             }
             return sb.ToString();
         }
@@ -131,7 +131,7 @@ namespace QuareRix.UpdateScripts.Utils
             }
             catch (Exception ex)
             {
-                DevExpress.Persistent.Base.Tracing.Tracer.LogError(ex);
+                Tracing.Tracer.LogError(ex);
                 return DateTime.MinValue;
             }
 
