@@ -14,7 +14,7 @@ namespace QuareRix.AuditTrail.Controllers
         [ActionLocalization(Caption = "Preview")]
         public PopupWindowShowAction PreviewRestoredData { get; private set; }
 
-        public PreviewRestoredDataFromAuditTrailController() : base()
+        public PreviewRestoredDataFromAuditTrailController()
         {
             PreviewRestoredData = new PopupWindowShowAction(this, nameof(PreviewRestoredData), DevExpress.Persistent.Base.PredefinedCategory.Edit);
             PreviewRestoredData.CustomizePopupWindowParams += PreviewRestoredData_CustomizePopupWindowParams;
@@ -22,23 +22,23 @@ namespace QuareRix.AuditTrail.Controllers
 
         private void PreviewRestoredData_CustomizePopupWindowParams(object sender, CustomizePopupWindowParamsEventArgs e)
         {
-            if (View.FindItem("DeletedItems") is ListPropertyEditor lpe)
+            if (View.FindItem("DeletedItems") is ListPropertyEditor deletedItemsEditor)
             {
                 IObjectSpace objectSpace = Application.CreateObjectSpace();
                 RestoredObjectsParameters parameters = new();
                 var module = Application.Modules.FindModule<QuareRixAuditTrailModule>();
                 using (AuditTrailRestoreHelper restoreHelper = new (module!.GetAuditTrailStorage(objectSpace)))
                 {
-                    foreach (RestoreItemDetails item in lpe.ListView!.SelectedObjects)
+                    foreach (RestoreItemDetails item in deletedItemsEditor.ListView!.SelectedObjects)
                     {
                         restoreHelper.RestoreObject(item.AuditTrailItem!);
                     }
-                    foreach(object res in restoreHelper.RestoredObjects)
+                    foreach(object restoredObject in restoreHelper.RestoredObjects)
                     {
                         parameters.ObjectsToRestore.Add(new RestoredObjectDetails
                         {
-                            Name = DevExpress.ExpressApp.Utils.CaptionHelper.GetDisplayText(res),
-                            Type = DevExpress.ExpressApp.Utils.CaptionHelper.GetClassCaption(XafTypesInfo.Instance.FindTypeInfo(res.GetType()).Type.FullName!)
+                            Name = DevExpress.ExpressApp.Utils.CaptionHelper.GetDisplayText(restoredObject),
+                            Type = DevExpress.ExpressApp.Utils.CaptionHelper.GetClassCaption(XafTypesInfo.Instance.FindTypeInfo(restoredObject.GetType()).Type.FullName!)
                         });
                     }
                     View.ObjectSpace.Rollback();

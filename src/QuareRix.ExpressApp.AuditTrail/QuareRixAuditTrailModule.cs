@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace QuareRix.AuditTrail
 {
-    public sealed class QuareRixAuditTrailModule : DevExpress.ExpressApp.ModuleBase
+    public sealed class QuareRixAuditTrailModule : ModuleBase
     {
         public Type AuditTrailStorageType { get; set; }
 
@@ -43,16 +43,16 @@ namespace QuareRix.AuditTrail
                 objectspace = this.Application.CreateObjectSpace<AuditDataRecord>();
             }
 
-            var cObjectSpace = objectspace as CompositeObjectSpace;
-            if (cObjectSpace != null && cObjectSpace.AdditionalObjectSpaces.Count == 0)
+            var compositeObjectSpace = objectspace as CompositeObjectSpace;
+            if (compositeObjectSpace != null && compositeObjectSpace.AdditionalObjectSpaces.Count == 0)
             {
-                cObjectSpace.PopulateAdditionalObjectSpaces(this.Application);
+                compositeObjectSpace.PopulateAdditionalObjectSpaces(this.Application);
             }
 
-            IAuditTrailStorage instanceOfStorage = (IAuditTrailStorage)Activator.CreateInstance(AuditTrailStorageType);
-            instanceOfStorage.Initialize(objectspace);
+            IAuditTrailStorage storage = (IAuditTrailStorage)Activator.CreateInstance(AuditTrailStorageType);
+            storage.Initialize(objectspace);
 
-            return instanceOfStorage;
+            return storage;
         }
     }
 }

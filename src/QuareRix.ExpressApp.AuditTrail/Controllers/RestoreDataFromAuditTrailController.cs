@@ -12,7 +12,7 @@ namespace QuareRix.AuditTrail.Controllers
         [ActionLocalization(Caption = "Restore Data")]
         public PopupWindowShowAction RestoreData { get; private set; }
 
-        public RestoreDataFromAuditTrailController() : base()
+        public RestoreDataFromAuditTrailController()
         {
             TargetWindowType = WindowType.Main;
             RestoreData = new PopupWindowShowAction(this, nameof(RestoreData), DevExpress.Persistent.Base.PredefinedCategory.Tools);

@@ -77,7 +77,6 @@ namespace QuareRix.AuditTrail.Utils
                 return;
             }
 
-            ITypeInfo typeInfo = XafTypesInfo.Instance.FindTypeInfo(obj.GetType());
             auditTrailStorage!.RemoveDeferredDeletionValue(obj);
 
             IEnumerable<AuditDataRecord> removeDeletedOperationsAudits = auditTrailStorage!.GetAuditTrail(obj, ObjectDeletedOperationTypeName).OrderBy(x => x.ModifiedOn);
@@ -93,9 +92,9 @@ namespace QuareRix.AuditTrail.Utils
             {
                 return;
             }
-            aggregateChecked.Add(obj!);
+            aggregateChecked.Add(obj);
 
-            ITypeInfo typeInfo = XafTypesInfo.Instance.FindTypeInfo(obj!.GetType());
+            ITypeInfo typeInfo = XafTypesInfo.Instance.FindTypeInfo(obj.GetType());
             var aggregatedProperties = typeInfo.Members.Where(x => x.IsAggregated && !x.IsList);
             foreach (var property in aggregatedProperties)
             {

@@ -13,7 +13,7 @@ namespace QuareRix.AuditTrail.Controllers
         [ActionLocalization(Caption = "View Audit Trail")]
         public PopupWindowShowAction ViewAuditTrail { get; private set; }
 
-        public ViewAuditTrailController() : base()
+        public ViewAuditTrailController()
         {
             ViewAuditTrail = new PopupWindowShowAction(this, nameof(ViewAuditTrail), DevExpress.Persistent.Base.PredefinedCategory.View);
             ViewAuditTrail.CustomizePopupWindowParams += ViewAuditTrail_CustomizePopupWindowParams;
