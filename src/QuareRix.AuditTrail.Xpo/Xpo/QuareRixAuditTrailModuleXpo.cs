@@ -10,7 +10,7 @@ namespace QuareRix.AuditTrail.Xpo
 {
 	public sealed class QuareRixAuditTrailModuleXpo : ModuleBase
 	{
-		public QuareRixAuditTrailModuleXpo() : base()
+		public QuareRixAuditTrailModuleXpo()
 		{
 			AdditionalExportedTypes.Add(typeof(BaseObject));
 			AdditionalExportedTypes.Add(typeof(AuditDataItemPersistent));

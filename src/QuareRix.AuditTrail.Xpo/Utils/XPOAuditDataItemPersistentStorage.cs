@@ -35,14 +35,13 @@ namespace QuareRix.AuditTrail.Utils
 			}
 			if (operationtypes.Length != 0)
 			{
-				collection = new XPCollection<AuditDataItemPersistent>(ObjectSpace.Session, (System.Collections.IEnumerable)collection, new InOperator("OperationType", operationtypes));
+				collection = new XPCollection<AuditDataItemPersistent>(ObjectSpace.Session, collection, new InOperator("OperationType", operationtypes));
 			}
 			if(collection != null)
 			{
 				return collection.Select(x => x.CreateAuditDataRecord());
 			}
-			IEnumerable<AuditDataRecord> result = new List<AuditDataRecord>();
-			return result;
+			return new List<AuditDataRecord>();
 		}
 
 		public virtual IEnumerable<AuditDataRecord> GetAuditTrailByOldObject(object obj, params string[] operationtypes)
@@ -76,8 +75,8 @@ namespace QuareRix.AuditTrail.Utils
 		{
 			foreach (var obj in restoredobjects)
 			{
-				var temp = new AuditDataItem(obj, null, oldvalue, newvalue, AuditOperationType.ObjectRestored);
-				AuditTrailService.AddCustomAuditData(ObjectSpace.Session, temp);
+				var auditDataItem = new AuditDataItem(obj, null, oldvalue, newvalue, AuditOperationType.ObjectRestored);
+				AuditTrailService.AddCustomAuditData(ObjectSpace.Session, auditDataItem);
 			}
 		}
 
