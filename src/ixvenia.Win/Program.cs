@@ -41,7 +41,7 @@ internal static class Program {
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
 
-        using (System.Windows.Forms.Form updateForm = new System.Windows.Forms.Form()) {
+        using (Form updateForm = new Form()) {
             updateForm.Text = "VALNONO cyledor Nachunternehmerdatenbank";
             updateForm.StartPosition = FormStartPosition.CenterScreen;
             updateForm.FormBorderStyle = FormBorderStyle.None;
@@ -68,26 +68,26 @@ internal static class Program {
                 updateForm.Size = new Size(targetFormWidth, targetFormHeight);
             } else {
                 updateForm.Size = new Size(400, 250);
-                updateForm.BackColor = System.Drawing.Color.Black;
+                updateForm.BackColor = Color.Black;
             }
 
             Label lblCompanyTop = new Label() {
                 Text = "VALNONO cyledor GmbH",
                 ForeColor = Color.White,
-                Font = new Font("Segoe UI", 12, System.Drawing.FontStyle.Bold),
-                Location = new System.Drawing.Point(15, 15),
+                Font = new Font("Segoe UI", 12, FontStyle.Bold),
+                Location = new Point(15, 15),
                 AutoSize = true,
-                BackColor = System.Drawing.Color.Transparent
+                BackColor = Color.Transparent
             };
             updateForm.Controls.Add(lblCompanyTop);
 
             Label lblTitle = new Label() {
                 Text = "VALNONO cyledor Nachunternehmerdatenbank",
                 ForeColor = Color.White,
-                Font = new Font("Segoe UI", 24, System.Drawing.FontStyle.Bold),
+                Font = new Font("Segoe UI", 24, FontStyle.Bold),
                 Dock = DockStyle.Fill,
-                TextAlign = System.Drawing.ContentAlignment.MiddleCenter,
-                BackColor = System.Drawing.Color.Transparent
+                TextAlign = ContentAlignment.MiddleCenter,
+                BackColor = Color.Transparent
             };
             updateForm.Controls.Add(lblTitle);
             lblCompanyTop.BringToFront();
@@ -95,13 +95,13 @@ internal static class Program {
             Label lblStatus = new Label() {
                 Text = "Suche nach Systemaktualisierungen...",
                 ForeColor = Color.White,
-                Font = new Font("Segoe UI", 14, System.Drawing.FontStyle.Bold),
+                Font = new Font("Segoe UI", 14, FontStyle.Bold),
                 Dock = DockStyle.Bottom,
-                TextAlign = System.Drawing.ContentAlignment.BottomCenter,
+                TextAlign = ContentAlignment.BottomCenter,
                 Padding = new Padding(10),
                 AutoSize = false,
                 Height = 60,
-                BackColor = System.Drawing.Color.Transparent
+                BackColor = Color.Transparent
             };
             updateForm.Controls.Add(lblStatus);
             lblStatus.BringToFront();

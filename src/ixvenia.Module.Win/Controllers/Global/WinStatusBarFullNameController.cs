@@ -29,16 +29,15 @@ public class WinStatusBarFullNameController : WindowController {
     private void Window_TemplateChanged(object sender, EventArgs e) {
         if (Window.Template is IBarManagerHolder barManagerHolderTemplate && barManagerHolderTemplate.BarManager != null) {
             BarItem? infoBarItem = null;
-            string fullNameWithFinPart = SecuritySystem.CurrentUserName;
-            foreach (BarItem bi in barManagerHolderTemplate.BarManager.Items) {
-                if (bi.Caption != null && bi.Caption.Contains(fullNameWithFinPart)) {
-                    infoBarItem = bi;
+            string currentUserName = SecuritySystem.CurrentUserName;
+            foreach (BarItem barItem in barManagerHolderTemplate.BarManager.Items) {
+                if (barItem.Caption != null && barItem.Caption.Contains(currentUserName)) {
+                    infoBarItem = barItem;
                     break;
                 }
             }
             if (infoBarItem != null) {
-                var currentUser = SecuritySystem.CurrentUser;
-                if (currentUser is ApplicationUser appUser) {
+                if (SecuritySystem.CurrentUser is ApplicationUser appUser) {
                     infoBarItem.Caption = $"Benutzer: {appUser.FullName}";
                     infoBarItem.PaintStyle = BarItemPaintStyle.CaptionGlyph;
                     infoBarItem.ItemDoubleClick += (s, args) => OpenUserProfile(appUser);
@@ -51,14 +50,14 @@ public class WinStatusBarFullNameController : WindowController {
         if (employee == null) return;
 
         // Create a new ObjectSpace to avoid modifying the current context accidentally
-        var os = Application.CreateObjectSpace(typeof(Employee));
-        var fullEmployee = os.GetObjectsQuery<Employee>()
+        var objectSpace = Application.CreateObjectSpace(typeof(Employee));
+        var fullEmployee = objectSpace.GetObjectsQuery<Employee>()
                               .Where(e => e.Oid == employee.Oid)
                               .FirstOrDefault();
 
         if (fullEmployee != null) {
             // Create a DetailView for the User
-            var detailView = Application.CreateDetailView(os, fullEmployee);
+            var detailView = Application.CreateDetailView(objectSpace, fullEmployee);
             // Open it in edit mode immediately
             detailView.ViewEditMode = DevExpress.ExpressApp.Editors.ViewEditMode.Edit;
 
@@ -70,7 +69,7 @@ public class WinStatusBarFullNameController : WindowController {
 
             Application.ShowViewStrategy.ShowView(showParams, new ShowViewSource(Window, null));
         } else {
-            os.Dispose();
+            objectSpace.Dispose();
         }
     }
 }
