@@ -220,7 +220,7 @@ public class BusinessObjectTests : IDisposable
         var os = Space();
         var department = os.CreateObject<Department>();
         var mail = os.CreateObject<EmailQueueItem>();
-        Assert.True(department.IsActive && mail.Status == Enums.Pending && mail.IsHtml && mail.RetryCount == 0);
+        Assert.True(department.IsActive && mail.Status == EmailQueueStatus.Pending && mail.IsHtml && mail.RetryCount == 0);
         (department.IsActive, mail.IsHtml) = (false, false);
         os.CommitChanges();
         Assert.False(Reopen(department).IsActive || Reopen(mail).IsHtml);

@@ -93,8 +93,7 @@ public class PasswordPolicyService
 
     private async Task<Boolean> IsPasswordPwnedAsync(String password)
     {
-        Boolean httpClientAvailable = this._httpClient != null;
-        if (!httpClientAvailable)
+        if (this._httpClient == null)
         {
             return false;
         }
@@ -206,8 +205,8 @@ public class PasswordPolicyService
                     }
 
                     // Deterministički odabir ako nasumični pokušaji nisu uspjeli
-                    String? det = pool.FirstOrDefault(w => !exclude.Contains(w));
-                    if (det != null) return det;
+                    String? firstUnusedWord = pool.FirstOrDefault(w => !exclude.Contains(w));
+                    if (firstUnusedWord != null) return firstUnusedWord;
                 }
             }
         }

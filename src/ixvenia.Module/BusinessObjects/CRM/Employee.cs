@@ -48,10 +48,10 @@ namespace ixvenia.Module.BusinessObjects.CRM
         public override void AfterConstruction()
         {
             base.AfterConstruction();
-            var IXVENIASettings = IXVENIA_Settings.GetInstance(Session);
+            var ixveniaSettings = IXVENIA_Settings.GetInstance(Session);
             IsActive = true;
-            if (IXVENIASettings?.DefaultRole != null)
-                Roles.Add(IXVENIASettings.DefaultRole);
+            if (ixveniaSettings?.DefaultRole != null)
+                Roles.Add(ixveniaSettings.DefaultRole);
         }
         protected override void OnChanged(string propertyName, object oldValue, object newValue)
         {

@@ -74,32 +74,32 @@ public class CustomResetPasswordController : ResetPasswordController
         emailQueueItem.Body = $@"
             <div style='font-family: ""Segoe UI"", Arial, sans-serif; max-width: 650px; margin: 0 auto; border: 1px solid #e0e0e0; border-radius: 8px; overflow: hidden; background-color: #ffffff;'>
                 
-                <div style='padding: 25px 30px; text-align: left; border-bottom: 3px solid {"#d9232a"};'>
+                <div style='padding: 25px 30px; text-align: left; border-bottom: 3px solid #d9232a;'>
                  <img src='{logoUrl}' alt='cyledor' width='104' height='36' style='width: 104px; height: 36px; display: block; border: 0;' />
                 </div>
 
-                <div style='padding: 30px; color: {"#2b2b2b"}; line-height: 1.6;'>
-                    <h2 style='margin-top: 0; color: {"#2b2b2b"}; font-size: 22px;'>Passwort zurückgesetzt</h2>
+                <div style='padding: 30px; color: #2b2b2b; line-height: 1.6;'>
+                    <h2 style='margin-top: 0; color: #2b2b2b; font-size: 22px;'>Passwort zurückgesetzt</h2>
                     <p style='font-size: 15px;'>Guten Tag <b>{fullNameHtml}</b>,</p>
                     
                     <p style='font-size: 15px;'>Ihr Passwort für den Zugriff auf die <b>VALNONO cyledor Nachunternehmerdatenbank</b> wurde erfolgreich von einem Administrator zurückgesetzt. Nachfolgend finden Sie Ihr neues, temporäres Passwort.</p>
                     
-                    <div style='background-color: {"#f4f5f7"}; padding: 20px; border-left: 4px solid {"#d9232a"}; border-radius: 0 4px 4px 0; margin: 25px 0;'>
+                    <div style='background-color: #f4f5f7; padding: 20px; border-left: 4px solid #d9232a; border-radius: 0 4px 4px 0; margin: 25px 0;'>
                         <table style='width: 100%; border-collapse: collapse;'>
                             <tr>
                                 <td style='width: 150px; padding: 5px 0; color: #555;'><b>Benutzername:</b></td>
-                                <td style='padding: 5px 0; font-weight: bold; color: {"#2b2b2b"};'>{userNameHtml}</td>
+                                <td style='padding: 5px 0; font-weight: bold; color: #2b2b2b;'>{userNameHtml}</td>
                             </tr>
                             <tr>
                                 <td style='padding: 5px 0; color: #555;'><b>Temporäres Passwort:</b></td>
-                                <td style='padding: 5px 0;'><code style='background-color: #fff; padding: 3px 8px; border: 1px solid #ccc; border-radius: 4px; font-size: 14px; color: {"#d9232a"};'>{passwordHtml}</code></td>
+                                <td style='padding: 5px 0;'><code style='background-color: #fff; padding: 3px 8px; border: 1px solid #ccc; border-radius: 4px; font-size: 14px; color: #d9232a;'>{passwordHtml}</code></td>
                             </tr>
                         </table>
                     </div>
 
                     <div style='text-align: center; margin: 30px 0 20px 0;'>
                         <a href='{settings.ServerUri}' 
-                           style='background-color: {"#d9232a"}; color: #ffffff; padding: 14px 30px; text-decoration: none; border-radius: 4px; display: inline-block; font-weight: bold; font-size: 15px;'>
+                           style='background-color: #d9232a; color: #ffffff; padding: 14px 30px; text-decoration: none; border-radius: 4px; display: inline-block; font-weight: bold; font-size: 15px;'>
                             IM PORTAL ANMELDEN
                         </a>
                     </div>
@@ -116,7 +116,7 @@ public class CustomResetPasswordController : ResetPasswordController
                     <p style='margin: 0 0 15px 0; line-height: 1.6;'>
                         <b>VALNONO cyledor GmbH</b><br/>
                         Musterstraße 1, 12345 Musterstadt<br/>
-                        <a href='https://www.contractor-portal.example' style='color: {"#d9232a"}; text-decoration: none;'>www.contractor-portal.example</a><br/>
+                        <a href='https://www.contractor-portal.example' style='color: #d9232a; text-decoration: none;'>www.contractor-portal.example</a><br/>
                         Handelsregister: HRB 000000 | Registergericht: Amtsgericht Musterstadt
                     </p>
                     
@@ -124,7 +124,7 @@ public class CustomResetPasswordController : ResetPasswordController
                     
                     <p style='font-size: 11px; color: #999; text-align: justify; margin: 0; line-height: 1.4;'>
                         Im Rahmen der gesetzlichen Informationspflichten möchten wir Sie transparent über den Umgang mit Ihren personenbezogenen Daten informieren. 
-                        Unter dem folgenden Link <a href='https://www.contractor-portal.example/de/datenschutz/' style='color: {"#d9232a"}; text-decoration: underline;'>Datenschutzerklärung</a> 
+                        Unter dem folgenden Link <a href='https://www.contractor-portal.example/de/datenschutz/' style='color: #d9232a; text-decoration: underline;'>Datenschutzerklärung</a> 
                         finden Sie unsere aktuellen Informationen zu diesem Thema.
                     </p>
                 </div>

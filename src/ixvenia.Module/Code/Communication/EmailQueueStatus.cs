@@ -4,7 +4,7 @@ using DevExpress.Persistent.Validation;
 
 namespace ixvenia.Module.Code.Communication
 {
-    public enum Enums
+    public enum EmailQueueStatus
     {
         Pending,
         Processing,

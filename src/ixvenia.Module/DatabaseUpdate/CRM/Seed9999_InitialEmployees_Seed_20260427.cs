@@ -64,7 +64,7 @@ public class Seed9999_InitialEmployees_Seed_20260427 : IUpdateScript
                 space.CommitChanges();
             }
             #endregion
-            #region Emplpyees
+            #region Employees
             AddBrandt(space, company);
             AddLorenz(space, company);
             AddSeidel(space, company);

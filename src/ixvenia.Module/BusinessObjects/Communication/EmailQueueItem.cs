@@ -19,7 +19,7 @@ namespace ixvenia.Module.BusinessObjects.Communication
         public override void AfterConstruction()
         {
             base.AfterConstruction();
-            Status = Enums.Pending;
+            Status = EmailQueueStatus.Pending;
             IsHtml = true;
             RetryCount = 0;
         }
@@ -81,10 +81,10 @@ namespace ixvenia.Module.BusinessObjects.Communication
         }
 
 
-        private Enums _status;
+        private EmailQueueStatus _status;
 
         [XafDisplayName("Status")]
-        public Enums Status
+        public EmailQueueStatus Status
         {
             get => _status;
             set => SetPropertyValue(nameof(Status), ref _status, value);

@@ -633,9 +633,9 @@ namespace ixvenia.Module.DatabaseUpdate.CRM
                     space.CommitChanges();
                 }
 
-                foreach (AllEmployeeImportRecord m in Employees)
+                foreach (AllEmployeeImportRecord record in Employees)
                 {
-                    AddUser(space, company, m);
+                    AddUser(space, company, record);
                 }
 
                 return "Success";

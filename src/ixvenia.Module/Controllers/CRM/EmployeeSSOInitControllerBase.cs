@@ -29,10 +29,8 @@ namespace ixvenia.Module.Controllers.CRM
 
         protected async void InitSSOAction_Execute(Object sender, SimpleActionExecuteEventArgs e)
         {
-            object? rawObject = View.CurrentObject;
-
             // Dohvat trenutnog zaposlenika
-            Employee? currentEmp = rawObject as Employee;
+            Employee? currentEmp = View.CurrentObject as Employee;
 
             if (currentEmp == null)
             {

@@ -95,13 +95,13 @@ namespace ixvenia.Module.BusinessObjects.CRM
                     return null;
                 }
 
-                var IXVENIASettings = IXVENIA_Settings.GetInstance(Session);
-                if (IXVENIASettings == null || IXVENIASettings.Company == null)
+                var ixveniaSettings = IXVENIA_Settings.GetInstance(Session);
+                if (ixveniaSettings == null || ixveniaSettings.Company == null)
                 {
                     // Return empty collection
                     return new XPCollection<Employee>(Session, CriteriaOperator.Parse("1=0"), Array.Empty<SortProperty>());
                 }
-                return new XPCollection<Employee>(Session,CriteriaOperator.Parse("Company.Oid = ?", IXVENIASettings.Company.Oid), Array.Empty<SortProperty>());
+                return new XPCollection<Employee>(Session,CriteriaOperator.Parse("Company.Oid = ?", ixveniaSettings.Company.Oid), Array.Empty<SortProperty>());
             }
         }
 

@@ -213,8 +213,7 @@ namespace ixvenia.Module.BusinessObjects.CRM
             get
             {
                 if (Session == null || Session.IsObjectsSaving || Session.IsObjectsLoading) return null;
-                ixvenia.Module.BusinessObjects.System.IXVENIA_Settings settings =
-                    ixvenia.Module.BusinessObjects.System.IXVENIA_Settings.GetInstance(Session);
+                IXVENIA_Settings settings = IXVENIA_Settings.GetInstance(Session);
                 if (settings?.Company == null)
                     return new XPCollection<Employee>(Session, CriteriaOperator.Parse("1=0"));
                 return new XPCollection<Employee>(Session,
