@@ -1,5 +1,4 @@
 using System;
-using System.Xml;
 using System.Xml.Linq;
 using DevExpress.DashboardCommon;
 using DevExpress.Persistent.Base;
